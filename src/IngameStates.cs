@@ -471,7 +471,7 @@ public class IngameStates {
 		}
 
 		// If gameplay is playing, update
-		if (Gameplay.Instance.Status == Gameplay.GameplayStatus.PLAY || Gameplay.Instance.Status == Gameplay.GameplayStatus.START_RACE) {
+		if (Gameplay.Instance.Status == Gameplay.GameplayStatus.PLAY || Gameplay.Instance.Status == Gameplay.GameplayStatus.INIT) {
 			// The fire bars are built lazily on the first play frame and placed at the level-1
 			// layout; UpdateBoost resizes them from then on.
 			if (boostBarEnd == null) {

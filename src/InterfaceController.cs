@@ -184,7 +184,7 @@ public class InterfaceController : UIController {
 //--- Popup HELP -------------------------------------------------//
         helpPopup = mainHolder.CreatePopup("popup_help");
         helpPopupBg = UIHelper.Instance.CreateComposition("h_popup_bg",new Rect(0.178f*Screen.width,0.18f*Screen.height,0.738f*Screen.width,0.7f*Screen.height));
-        Overlay helpMainClone = UIHelper.Instance.CreateOverlay("Offgame", "h_help", 0.705f, 0.238f);
+        Overlay helpMainClone = CreateOverlay("Offgame", "h_help", 0.705f, 0.238f);
         helpPopup.AddOverlay(helpMainClone);
         BitmapFontText tHelpArrowsText = UIHelper.Instance.CreateText("myriad_small", BitmapFontText.TextAlign.MiddleRight, new UIRect(0.390f, 0.302f, 0.3f, 0.035f), "{help_drive}");
         tHelpArrowsText.Color = btnTextColorYellow;

@@ -167,7 +167,7 @@ public class OffgameStates
 		}
 		GameInterface.Instance.LoadPlayerPrefs();
 		DaltavikUIManager.Instance.showLangSelector = true;
-		InterfaceController.Instance.CreateNavBar(addPauseButton: true, addTitleImg: false, withDifficulty: false);
+		InterfaceController.Instance.CreateNavBar(true, false, false);
 		logo = InterfaceController.Instance.CreateOverlay("Offgame", "h_logo_big", 0.57f, 0f);
 		btnPlay = UIHelper.Instance.CreateButton("btn_play", new DALTETEC.UI.UIRect(-0.04f, 0.68f, 0.3f, 0.183f), "{btn_sp_play}");
 		btnPlay.onRelease = onPlayRelease;
@@ -255,7 +255,7 @@ public class OffgameStates
 	public void OnComicPageEnter(DALTETEC.UI.UIController self, float time)
 	{
 		Debug.Log("*** OnComicPageEnter comicPage " + comicPageId);
-		InterfaceController.Instance.CreateNavBar(addPauseButton: false, addTitleImg: false, withDifficulty: false);
+		InterfaceController.Instance.CreateNavBar(false, false, false);
 		switch (comicPageId)
 		{
 		case 1:
@@ -396,7 +396,7 @@ public class OffgameStates
 		{
 			StartSceneController.Instance.OnDefaultPage();
 		}
-		InterfaceController.Instance.CreateNavBar(addPauseButton: false, addTitleImg: false, withDifficulty: false);
+		InterfaceController.Instance.CreateNavBar(false, false, false);
 		pageBgChoose = InterfaceController.Instance.CreateOverlay("Offgame", "h_titlebg", 0f, 0.1f);
 		chooseTitle = new DALTETEC.UI.spill.DaltavikBitmapFontText();
 		chooseTitle.Font = UIManager.Instance.GetFont("myriad_medium");
@@ -472,7 +472,7 @@ public class OffgameStates
 			StartSceneController.Instance.OnDefaultPage();
 		}
 		Debug.Log("OnRewardPageEnter");
-		InterfaceController.Instance.CreateNavBar(addPauseButton: false, addTitleImg: false, withDifficulty: false);
+		InterfaceController.Instance.CreateNavBar(false, false, false);
 		pageBg = UIHelper.Instance.CreateComposition("h_background", new DALTETEC.UI.UIRect(0f, 0.1f, 1f, 0.75f));
 		logo = InterfaceController.Instance.CreateOverlay("Offgame", "h_logo_small", 0.688f, 0f);
 		// The average speed is truncated to whole km/h before scoring. Example: speed 57.9 gives
@@ -616,7 +616,7 @@ public class OffgameStates
 		{
 			StartSceneController.Instance.OnRewardNegativePage(GameInterface.Instance.LevelId, GameInterface.Instance.ExitCode);
 		}
-		InterfaceController.Instance.CreateNavBar(addPauseButton: false, addTitleImg: false, withDifficulty: false);
+		InterfaceController.Instance.CreateNavBar(false, false, false);
 		pageBg = UIHelper.Instance.CreateComposition("h_background", new DALTETEC.UI.UIRect(0f, 0.1f, 1f, 0.521f));
 		logo = InterfaceController.Instance.CreateOverlay("Offgame", "h_logo_small", 0.688f, 0f);
 		missionFailedTitle = new DALTETEC.UI.spill.DaltavikBitmapFontText();
@@ -701,7 +701,7 @@ public class OffgameStates
 		{
 			StartSceneController.Instance.OnRewardFinalPage(!rewardFinalPageVisited);
 		}
-		InterfaceController.Instance.CreateNavBar(addPauseButton: false, addTitleImg: false, withDifficulty: false);
+		InterfaceController.Instance.CreateNavBar(false, false, false);
 		pageBg = UIHelper.Instance.CreateComposition("h_background", new DALTETEC.UI.UIRect(0f, 0.1f, 1f, 0.521f));
 		logo = InterfaceController.Instance.CreateOverlay("Offgame", "h_logo_small", 0.688f, 0f);
 		missionCompletedTitle = new DALTETEC.UI.spill.DaltavikBitmapFontText();
@@ -776,7 +776,7 @@ public class OffgameStates
 	/// </summary>
 	public void OnHelpPageEnter(DALTETEC.UI.UIController self, float time)
 	{
-		InterfaceController.Instance.CreateNavBar(addPauseButton: false, addTitleImg: true, withDifficulty: false);
+		InterfaceController.Instance.CreateNavBar(false, true, false);
 		pageBg = UIHelper.Instance.CreateComposition("h_background", new DALTETEC.UI.UIRect(0f, 0.1f, 1f, 0.75f));
 		logo = InterfaceController.Instance.CreateOverlay("Offgame", "h_logo_small", 0.688f, 0f);
 		helpTitle = new DALTETEC.UI.spill.DaltavikBitmapFontText();

@@ -592,7 +592,7 @@ public class PoliceAI : MonoBehaviour
 						delta = 30;
 					}
 					
-					if(Gameplay.Instance.Status == Gameplay.GameplayStatus.INTRO)
+					if(Gameplay.Instance.Status == Gameplay.GameplayStatus.INIT)
 					{
 						// During the intro the catch-up boost is capped at 2x player speed instead
 						// of 4x; at delta 15 in play, coeff is 1 + 3 * 0.5 = 2.5.
@@ -737,7 +737,7 @@ public class PoliceAI : MonoBehaviour
 		float trasversal = GetTrasversalFromLane(data.roadLane);
 		
 		// During the intro cars spawn only on the two right-hand lanes, mirroring any left lane.
-		if(Gameplay.Instance.Status == Gameplay.GameplayStatus.INTRO && trasversal < 0.0f)
+		if(Gameplay.Instance.Status == Gameplay.GameplayStatus.INIT && trasversal < 0.0f)
 		{
 			trasversal = -trasversal;
 		}

@@ -80,7 +80,7 @@ public class PoliceManager : MonoBehaviour {
 		
 		// During START cars are placed at fixed positions stepping back 15 each time (50, 35, 20,
 		// 5), so the intro grid forms regardless of player position.
-		if (Gameplay.GameplayStatus.START == Gameplay.Instance.Status) {
+		if (Gameplay.GameplayStatus.INIT == Gameplay.Instance.Status) {
 			spawnTrackPos = spawnTrackPosOnInit;
 			spawnTrackPosOnInit -= 15.0f;
 		} 
@@ -245,7 +245,7 @@ public class PoliceManager : MonoBehaviour {
 			activate = true;
 		}
 		
-		if (_aiEnabled && Gameplay.Instance.Status != Gameplay.GameplayStatus.START) {
+		if (_aiEnabled && Gameplay.Instance.Status != Gameplay.GameplayStatus.INIT) {
 			activate = false;
 		}
 		
@@ -306,7 +306,7 @@ public class PoliceManager : MonoBehaviour {
 				
 				// A car is removed only after living carMinLifeTime seconds and falling more than
 				// 40 units behind, and never during START.
-				if (curTime > police.spawnTime + carMinLifeTime && police.distFromPlayer > 40.0f && Gameplay.Instance.Status != Gameplay.GameplayStatus.START) { 
+				if (curTime > police.spawnTime + carMinLifeTime && police.distFromPlayer > 40.0f && Gameplay.Instance.Status != Gameplay.GameplayStatus.INIT) { 
 					DeactivatePolice(police);
 				}
 			}

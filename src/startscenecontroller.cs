@@ -68,7 +68,7 @@ public class StartSceneController : MonoBehaviour
 		// restart from frontend can't work
 		// in case we are, go to default
 		if (GameInterface.Instance.ExitCode < 0)
-			InterfaceController.Instance.State = InterfaceController.STATE_DEFAULTPAGE;
+			InterfaceController.Instance.State = InterfaceController.MainPage;
 	}
 
 	
@@ -77,7 +77,7 @@ public class StartSceneController : MonoBehaviour
 	{
 		SetupGfx(GameInterface.Instance.CarId);
 		
-		if (InterfaceController.Instance.State == InterfaceController.STATE_REWARDPAGE_NEGATIVE)
+		if (InterfaceController.Instance.State == InterfaceController.RewardNegativePage)
 		{
 			OnRewardNegativePage(
 				GameInterface.Instance.LevelId, 
@@ -94,14 +94,14 @@ public class StartSceneController : MonoBehaviour
 		float newFov = 60f;
 		float deltaTime = TimeManager.Instance.MasterSource.DeltaTime;
 		
-		if (InterfaceController.Instance.State == InterfaceController.STATE_TITLES_PAGE)
+		if (InterfaceController.Instance.State == InterfaceController.ChoosePage)
 			newFov = 45f;
 
 		// Eases the field of view toward 45 on the titles page and 60 elsewhere, closing 2.5 *
 		// deltaTime of the gap each frame; at 0.02 s that is 5% of the remaining difference.
 		camera.fieldOfView = camera.fieldOfView + (newFov - camera.fieldOfView) * deltaTime * 2.5f;
 		
-		if (InterfaceController.Instance.State == InterfaceController.STATE_REWARDPAGE_FINAL)
+		if (InterfaceController.Instance.State == InterfaceController.RewardFinalPage)
 		{
 			// Very slow drift toward finalCamEnd: at 0.02 s per frame each step covers 0.008% of
 			// the remaining distance, so the end pose is approached but never reached.

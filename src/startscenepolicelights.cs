@@ -73,11 +73,11 @@ public class StartScenePoliceLights : MonoBehaviour
 		
 		switch (InterfaceController.Instance.State)
 		{
-		case InterfaceController.STATE_TITLES_PAGE:
-		case InterfaceController.STATE_DEFAULTPAGE:
+		case InterfaceController.ChoosePage:
+		case InterfaceController.MainPage:
 		case 3:
 		case 7:
-		case InterfaceController.STATE_REWARDPAGE_NEGATIVE:
+		case InterfaceController.RewardNegativePage:
 			shouldLightBeOn = true;
 			break;
 		}
@@ -116,7 +116,7 @@ public class StartScenePoliceLights : MonoBehaviour
 			}
 			
 			// overlay
-			if (InterfaceController.Instance.State == InterfaceController.STATE_REWARDPAGE_NEGATIVE)
+			if (InterfaceController.Instance.State == InterfaceController.RewardNegativePage)
 			{
 				// The fade terms cancel, so this is simply the time since the last swap, rising
 				// from 0 to about 0.4; e.g. 0.1 s after a swap gives alpha 0.1.

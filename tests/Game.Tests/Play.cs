@@ -1,0 +1,39 @@
+using System.Collections.Generic;
+using System.IO;
+using System.Linq;
+using UnityEngine;
+using Xunit;
+
+[assembly: CollectionBehavior(DisableTestParallelization = true)]
+
+/// <summary>Drives the program as a person does: typed commands, then what the screen shows.</summary>
+public abstract class Play : System.IDisposable
+{
+	protected readonly string prefs = Path.GetTempFileName();
+
+	protected Play() { File.Delete(prefs); }
+
+	public void Dispose() { File.Delete(prefs); }
+
+	protected void Boot() { Host.Boot(prefs); }
+
+	protected void Do(params string[] commands)
+	{
+		foreach (string c in commands) Host.Run(c, TextWriter.Null);
+	}
+
+	protected List<string> Screen() { return Host.Screen(); }
+
+	protected string Line(string start) { return Screen().FirstOrDefault(l => l.StartsWith(start)); }
+
+	protected bool Shows(string fragment) { return Screen().Any(l => l.Contains(fragment)); }
+
+	/// <summary>Clicks the middle of the first visible button whose screen line contains the fragment.</summary>
+	protected void Click(string fragment)
+	{
+		string line = Screen().First(l => l.StartsWith("button ") && l.Contains(fragment));
+		string[] rect = line.Substring(line.LastIndexOf('(') + 1).Split(' ', ',', 'x', ')');
+		float x = float.Parse(rect[0]), y = float.Parse(rect[1]), w = float.Parse(rect[2]), h = float.Parse(rect[3]);
+		Do("click " + (x + w / 2) + " " + (y + h / 2));
+	}
+}
