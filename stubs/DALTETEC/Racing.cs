@@ -1,58 +1,270 @@
-// Replaces the in-house framework's racing layer. PLACEHOLDER: bodies not written yet.
+// Replaces the in-house framework's track layer: a level root, a track built from its branch nodes
+// (straight and curved tokens on a flat world), evaluation of a point from a track position and a
+// lateral value -1..1 (right of the direction of travel is positive), and the projection of a
+// vehicle onto the track.
 using System;
 using System.Collections.Generic;
+using System.Linq;
 using DALTETEC.Math;
+using DALTETEC.Racing;
 using UnityEngine;
 
 namespace DALTETEC.Racing
 {
-	public interface IVehiclePhysics
-	{
-		float CurrentSpeed { get; }
-		DALTETECVector3 Velocity { get; }
-	}
+	/// <summary>The level's road: branches in order, each a chain of tokens.</summary>
 	public class Track : MonoBehaviour
 	{
-		public float Length { get { throw new NotImplementedException(); } }
-		public void Build() { throw new NotImplementedException(); }
-		public float GetStartOffset() { throw new NotImplementedException(); }
-		public TrackBranch GetRootBranch() { throw new NotImplementedException(); }
-		public void EvaluateAt(TrackBranch branch, float trackPosition, float trasversal, int branchesMask, out DALTETECVector3 position, out DALTETECVector3 direction) { throw new NotImplementedException(); }
+		public float sampleStep = 2f;
+
+		readonly List<TrackBranch> branches = new List<TrackBranch>();
+		readonly List<Token> tokens = new List<Token>();
+		Vector3[] points;
+		float length;
+
+		public bool Built { get { return points != null; } }
+		public float Length { get { return length; } }
+		public float GetStartOffset() { return 0f; }
+		public TrackBranch GetRootBranch() { return branches[0]; }
+
+		/// <summary>Lays the tokens of every branch node end to end, from this object's pose.</summary>
+		public void Build()
+		{
+			if (Built) return;
+			Vector3 pos = transform.position;
+			Vector3 f = transform.forward;
+			float heading = (float)System.Math.Atan2(f.x, f.z);
+			foreach (BranchNode node in gameObject.GetComponentsInChildren<BranchNode>())
+			{
+				TrackBranch branch = new TrackBranch { startLength = length, mask = node.mask };
+				foreach (string spec in node.layout.Split((char[])null, StringSplitOptions.RemoveEmptyEntries))
+				{
+					float v = float.Parse(spec.Substring(1), System.Globalization.CultureInfo.InvariantCulture);
+					Token t = new Token { width = node.width, origin = pos, heading = heading, start = length, branch = branch };
+					if (spec[0] == 'S') { t.type = Token.TokenType.Straight; t.length = v; }
+					else
+					{
+						t.type = Token.TokenType.Curve;
+						t.curveDir = spec[0] == 'L' ? -1f : 1f;
+						t.radius = node.radius;
+						t.length = node.radius * v * Mathf.Deg2Rad;
+					}
+					t.Evaluate(t.length, out pos, out heading);
+					length += t.length;
+					tokens.Add(t);
+					branch.tokens.Add(t);
+				}
+				node.branch = branch;
+				branches.Add(branch);
+			}
+			points = new Vector3[(int)(length / sampleStep) + 1];
+			for (int i = 0; i < points.Length; i++)
+			{
+				float h;
+				TokenAt(i * sampleStep).Evaluate(i * sampleStep - TokenAt(i * sampleStep).start, out points[i], out h);
+			}
+		}
+
+		internal Token TokenAt(float trackPosition)
+		{
+			int lo = 0, hi = tokens.Count - 1;
+			while (lo < hi)
+			{
+				int mid = (lo + hi + 1) / 2;
+				if (tokens[mid].start <= trackPosition) lo = mid; else hi = mid - 1;
+			}
+			return tokens[lo];
+		}
+
+		/// <summary>Centre line point and heading at a track position; past either end the road runs straight on.</summary>
+		internal void Center(float trackPosition, out Vector3 pos, out float heading)
+		{
+			Token t = TokenAt(trackPosition);
+			t.Evaluate(trackPosition - t.start, out pos, out heading);
+		}
+
+		internal static Vector3 Forward(float heading) { return new Vector3((float)System.Math.Sin(heading), 0, (float)System.Math.Cos(heading)); }
+		internal static Vector3 Right(float heading) { return new Vector3((float)System.Math.Cos(heading), 0, -(float)System.Math.Sin(heading)); }
+
+		/// <summary>The point at a track position and lateral value (-1 left edge, 1 right edge), and the road's direction there.</summary>
+		public void EvaluateAt(TrackBranch branch, float trackPosition, float trasversal, int branchesMask, out DALTETECVector3 position, out DALTETECVector3 direction)
+		{
+			Vector3 c;
+			float h;
+			Center(trackPosition, out c, out h);
+			position = c + Right(h) * (trasversal * TokenAt(trackPosition).width * 0.5f);
+			direction = Forward(h);
+		}
+
+		/// <summary>Track position of a world point, searched near the hint sample first; lateral in metres.</summary>
+		internal float Project(Vector3 p, ref int hint, out float lateral)
+		{
+			int best = hint >= 0 && hint < points.Length ? Nearest(p, hint - 60, hint + 60) : -1;
+			if (best < 0 || (points[best] - p).sqrMagnitude > 900f || best == System.Math.Max(0, hint - 60) || best == System.Math.Min(points.Length - 1, hint + 60))
+				best = Nearest(p, 0, points.Length - 1);
+			hint = best;
+			Vector3 c;
+			float h;
+			Center(best * sampleStep, out c, out h);
+			float s = best * sampleStep + Vector3.Dot(p - c, Forward(h));
+			Center(s, out c, out h);
+			Vector3 d = p - c;
+			lateral = Vector3.Dot(d, Right(h));
+			return s;
+		}
+
+		int Nearest(Vector3 p, int from, int to)
+		{
+			int best = -1;
+			float bestD = float.MaxValue;
+			for (int i = System.Math.Max(0, from); i <= System.Math.Min(points.Length - 1, to); i++)
+			{
+				float dx = points[i].x - p.x, dz = points[i].z - p.z, d = dx * dx + dz * dz;
+				if (d < bestD) { bestD = d; best = i; }
+			}
+			return best;
+		}
 	}
+
+	/// <summary>A run of tokens, ordered by where it starts on the track.</summary>
 	public class TrackBranch : IComparable<TrackBranch>
 	{
 		public float startLength;
 		public int mask;
-		public float Length { get { throw new NotImplementedException(); } }
-		public float GetTrackPosition(Token token, float longitudinal) { throw new NotImplementedException(); }
+		internal readonly List<Token> tokens = new List<Token>();
+
+		public float Length { get { return tokens.Sum(t => t.length); } }
+		public float GetTrackPosition(Token token, float longitudinal) { return token.start + longitudinal; }
 		public int CompareTo(TrackBranch other) { return startLength.CompareTo(other.startLength); }
 	}
-	public class BranchNode : MonoBehaviour { public TrackBranch Branch { get { throw new NotImplementedException(); } } }
-	public class VehicleAIBase : MonoBehaviour
+
+	/// <summary>The layout of one branch: "S400" a straight of 400 m, "L30"/"R30" a curve of 30 degrees to the left/right.</summary>
+	public class BranchNode : MonoBehaviour
 	{
-		public VehicleAISensor sensor;
-		public float targetSpeed;
-		public Vector3 targetPosition;
-		public bool forceBrake;
+		public string layout = "S1000";
+		public float width = 16f;
+		public float radius = 300f;
+		public int mask = 1 | 2 | 4;
+		internal TrackBranch branch;
+		public TrackBranch Branch { get { return branch; } }
 	}
 }
-public class LevelRoot : MonoBehaviour { public static LevelRoot Instance { get { throw new NotImplementedException(); } } public Transform Root { get { throw new NotImplementedException(); } } public void Initialize() { throw new NotImplementedException(); } }
-public class MovableLevelObject : MonoBehaviour { public void Initialize() { throw new NotImplementedException(); } }
-public class RacingManager { public static RacingManager Instance { get { throw new NotImplementedException(); } } public DALTETEC.Racing.Track track; }
-public class Token { public enum TokenType { Curve, Straight } public TokenType type; public float curveDir; public float width; public DALTETEC.Racing.TrackBranch TrackBranch { get { throw new NotImplementedException(); } } }
-public class TokensManager { public struct TokenHit { public Token token; public float longitudinal; } public static TokensManager Instance { get { throw new NotImplementedException(); } } public bool GetToken(Vector3 position, Token hint, out TokenHit hit) { throw new NotImplementedException(); } }
-public class VehicleTrackData : MonoBehaviour { public int branchesMask; public DALTETEC.Racing.TrackBranch TrackBranch { get { throw new NotImplementedException(); } } public float TrackPosition { get { throw new NotImplementedException(); } } public float Trasversal { get { throw new NotImplementedException(); } } public Token Token { get { throw new NotImplementedException(); } } public DALTETECVector3 TokenTangent { get { throw new NotImplementedException(); } } }
-public class VehiclePhysics : MonoBehaviour, DALTETEC.Racing.IVehiclePhysics { public bool enablePhysics; public float limitSpeed; public FiniteStateMachine cameraFSM; public float Speed { get { throw new NotImplementedException(); } } public float CurrentSpeed { get { throw new NotImplementedException(); } } public DALTETECVector3 Velocity { get { throw new NotImplementedException(); } } public Vector3 PrevSpeed { get { throw new NotImplementedException(); } } public float EngineNitroPower { get; set; } public float DynamicStart { get; set; } public void resetWheels() { throw new NotImplementedException(); } }
-public class VehiclePhysicsSimple : MonoBehaviour, DALTETEC.Racing.IVehiclePhysics { public float CurrentSpeed { get { throw new NotImplementedException(); } } public DALTETECVector3 Velocity { get { throw new NotImplementedException(); } } public Vector3 PrevSpeed { get { throw new NotImplementedException(); } } }
-public static class VehicleUtils { public const float ToKmh = 3.6f; public const float ToMetersPerSecs = 1f / 3.6f; }
-public class VehicleAISensor : MonoBehaviour { public enum Region { Front, Back, Left, Right, FrontLeft, FrontCenter, FrontRight } public GameObject GetNearestNeighbour(Region region) { throw new NotImplementedException(); } }
-public class VehicleRestore : MonoBehaviour { }
-public class VehicleRespawner : MonoBehaviour { public void OnEnabled() { throw new NotImplementedException(); } }
-public class KeyboardInputs : MonoBehaviour { }
-public class WheelGraphics : MonoBehaviour { public void ResetParticles() { throw new NotImplementedException(); } }
-public class VehicleSounds : MonoBehaviour { public void ResetSounds() { throw new NotImplementedException(); } }
-public class Turbo : MonoBehaviour { public int turboLevel; public float TurboPerc() { throw new NotImplementedException(); } public void AddTurbo(float amount) { throw new NotImplementedException(); } }
-public class FiniteStateMachine : MonoBehaviour { public enum LH3CameraStates { IDLE = 0, TRAP_EXEC = 1 } public int State { get; set; } }
-public static class CameraStates { public const int CAMERA_BACKWARD = 0; }
-public class FollowVehicleClassic : MonoBehaviour { public void SetupCamInterp(DALTETECVector3 source, DALTETECVector3 target, float time, float timeLength) { throw new NotImplementedException(); } public void OnCrash(GameObject go, float time) { throw new NotImplementedException(); } public void StartNoise(float time, float amplitude, float length, bool flag) { throw new NotImplementedException(); } }
-public class Explosion : MonoBehaviour { public float TimeLength { get; set; } public float ScaleFactor { get; set; } public void startExpl(float time) { throw new NotImplementedException(); } }
+
+/// <summary>A piece of road: straight, or a curve to the left (curveDir -1) or right (1).</summary>
+public class Token
+{
+	public enum TokenType { Curve = 0, Straight = 1 }
+
+	public TokenType type;
+	public float curveDir;
+	public float width;
+	internal float start, length, radius, heading;
+	internal Vector3 origin;
+	internal TrackBranch branch;
+
+	public TrackBranch TrackBranch { get { return branch; } }
+
+	/// <summary>Centre point and heading (radians, 0 along +z, growing to the right) at s metres into the token.</summary>
+	internal void Evaluate(float s, out Vector3 pos, out float h)
+	{
+		if (type == TokenType.Straight) { h = heading; pos = origin + Track.Forward(heading) * s; return; }
+		float along = System.Math.Min(System.Math.Max(s, 0), length);
+		float k = curveDir / radius;
+		h = heading + k * along;
+		pos = origin + new Vector3(((float)System.Math.Cos(heading) - (float)System.Math.Cos(h)) / k, 0,
+			((float)System.Math.Sin(h) - (float)System.Math.Sin(heading)) / k);
+		pos += Track.Forward(h) * (s - along);
+	}
+}
+
+/// <summary>Finds the token under a world position.</summary>
+public class TokensManager
+{
+	public struct TokenHit
+	{
+		public Token token;
+		public float longitudinal;
+	}
+
+	static TokensManager instance;
+	public static TokensManager Instance { get { return instance ?? (instance = new TokensManager()); } }
+
+	/// <summary>True when the position lies on the road (within its width), with the token and the distance along it.</summary>
+	public bool GetToken(Vector3 position, Token hint, out TokenHit hit)
+	{
+		Track track = RacingManager.Instance.track;
+		int index = hint == null ? -1 : (int)(hint.start / track.sampleStep);
+		float lateral;
+		float s = track.Project(position, ref index, out lateral);
+		hit.token = track.TokenAt(s);
+		hit.longitudinal = s - hit.token.start;
+		return System.Math.Abs(lateral) <= hit.token.width;
+	}
+}
+
+/// <summary>Holds the level's track.</summary>
+public class RacingManager
+{
+	static RacingManager instance;
+	public static RacingManager Instance { get { return instance ?? (instance = new RacingManager()); } }
+	public Track track;
+}
+
+/// <summary>The root of a level: everything in it hangs under Root, and level-wide messages are broadcast from here.</summary>
+public class LevelRoot : MonoBehaviour
+{
+	static LevelRoot instance;
+	public static LevelRoot Instance { get { return instance; } }
+	public Transform Root { get { return transform; } }
+
+	void Awake() { instance = this; }
+	void OnDestroy() { if (instance == this) instance = null; }
+
+	/// <summary>Hands the level's track to the racing manager, before it is built.</summary>
+	public void Initialize()
+	{
+		RacingManager.Instance.track = GetComponentInChildren<Track>();
+	}
+}
+
+/// <summary>An object moved about the level at run time (a pooled car); it belongs under the level root.</summary>
+public class MovableLevelObject : MonoBehaviour
+{
+	public void Initialize() { transform.parent = LevelRoot.Instance.Root; }
+}
+
+/// <summary>Where a vehicle (or marker) is on the track: position along it, lateral value, token and direction.</summary>
+public class VehicleTrackData : MonoBehaviour
+{
+	public int branchesMask = 1 | 2 | 4;
+	int hint = -1;
+	Vector3 last = new Vector3(float.NaN, 0, 0);
+	float trackPosition, trasversal;
+	Token token;
+
+	void Refresh()
+	{
+		Track track = RacingManager.Instance.track;
+		if (track == null || !track.Built || transform.position == last) return;
+		last = transform.position;
+		float lateral;
+		trackPosition = track.Project(last, ref hint, out lateral);
+		token = track.TokenAt(trackPosition);
+		trasversal = lateral / (token.width * 0.5f);
+	}
+
+	public float TrackPosition { get { Refresh(); return trackPosition; } }
+	public float Trasversal { get { Refresh(); return trasversal; } }
+	public Token Token { get { Refresh(); return token; } }
+	public TrackBranch TrackBranch { get { Refresh(); return token == null ? null : token.branch; } }
+	public DALTETECVector3 TokenTangent
+	{
+		get
+		{
+			Refresh();
+			Vector3 c;
+			float h;
+			RacingManager.Instance.track.Center(trackPosition, out c, out h);
+			return Track.Forward(h);
+		}
+	}
+}

@@ -89,7 +89,7 @@ namespace DALTETEC.UI
 		internal string NameOf(Rect imageRect)
 		{
 			foreach (KeyValuePair<string, Rect> kv in rects)
-				if (kv.Value.x == imageRect.x && kv.Value.y == imageRect.y) return kv.Key;
+				if (imageRect.x >= kv.Value.x && imageRect.x < kv.Value.xMax && imageRect.y >= kv.Value.y && imageRect.y <= kv.Value.yMax) return kv.Key;
 			return "(" + imageRect.x + "," + imageRect.y + ")";
 		}
 	}

@@ -293,28 +293,44 @@ namespace UnityEngine
 			GameObject go = obj as GameObject;
 			if (go != null)
 			{
-				foreach (Transform child in go.transform.children.ToArray()) DestroyNow(child.gameObject);
-				foreach (Component c in go.components.ToArray()) DestroyComponent(c);
+				// Every script of the tree gets OnDisable/OnDestroy while the tree is still whole.
+				List<GameObject> tree = new List<GameObject>();
+				Collect(go, tree);
+				foreach (GameObject g in tree)
+					foreach (Component c in g.components.ToArray()) Farewell(c);
+				foreach (GameObject g in tree)
+				{
+					foreach (Component c in g.components) { c.destroyed = true; if (c is Behaviour) behaviours.Remove((Behaviour)c); }
+					g.destroyed = true;
+					objects.Remove(g);
+				}
 				if (go.transform.parentT != null) go.transform.parentT.children.Remove(go.transform);
-				go.destroyed = true;
-				objects.Remove(go);
 				return;
 			}
 			Component comp = obj as Component;
-			if (comp != null) { comp.gameObject.components.Remove(comp); DestroyComponent(comp); return; }
+			if (comp != null)
+			{
+				Farewell(comp);
+				comp.destroyed = true;
+				comp.gameObject.components.Remove(comp);
+				if (comp is Behaviour) behaviours.Remove((Behaviour)comp);
+				return;
+			}
 			obj.destroyed = true;
 		}
 
-		static void DestroyComponent(Component c)
+		static void Collect(GameObject go, List<GameObject> tree)
+		{
+			tree.Add(go);
+			foreach (Transform child in go.transform.children) Collect(child.gameObject, tree);
+		}
+
+		static void Farewell(Component c)
 		{
 			Behaviour b = c as Behaviour;
-			if (b != null && b.awoken)
-			{
-				if (b.enabledSelf && b.gameObject.active) Invoke(b, "OnDisable", null);
-				Invoke(b, "OnDestroy", null);
-			}
-			c.destroyed = true;
-			if (b != null) behaviours.Remove(b);
+			if (b == null || !b.awoken || b.destroyed) return;
+			if (b.enabledSelf && b.gameObject.active) Invoke(b, "OnDisable", null);
+			Invoke(b, "OnDestroy", null);
 		}
 
 		// ---------------------------------------------------------------- levels

@@ -35,13 +35,13 @@ namespace UnityEngine
 				case ForceMode.VelocityChange: velocity += f; break;
 			}
 		}
-		/// <summary>The linear part as AddForce, plus a spin about the body's centre (unit inertia per mass).</summary>
+		/// <summary>The linear part as AddForce, plus a spin about the body's centre (inertia of 2 per unit of mass).</summary>
 		public void AddForceAtPosition(Vector3 f, Vector3 pos, ForceMode mode)
 		{
 			AddForce(f, mode);
 			if (isKinematic) return;
 			Vector3 torque = Vector3.Cross(pos - position, f);
-			float k = mode == ForceMode.VelocityChange || mode == ForceMode.Acceleration ? 1f : 1f / mass;
+			float k = (mode == ForceMode.VelocityChange || mode == ForceMode.Acceleration ? 1f : 1f / mass) * 0.5f;
 			if (mode == ForceMode.Force || mode == ForceMode.Acceleration) k *= Time.fixedDeltaTime;
 			angularVelocity += torque * k;
 		}
@@ -150,6 +150,52 @@ namespace UnityEngine
 			return new Bounds(t.TransformPoint(center), ext * 2f);
 		}
 
+		/// <summary>A collider as a box turned about the vertical only, plus its world-aligned bounds.</summary>
+		class Box
+		{
+			public Collider collider;
+			public Rigidbody body;
+			public Vector3 c, ax, az;
+			public float hx, hz, ymin, ymax;
+			public Bounds aabb;
+
+			public Box(Collider col)
+			{
+				collider = col;
+				body = col.attachedRigidbody;
+				BoxCollider bc = col as BoxCollider;
+				Vector3 center = bc == null ? Vector3.zero : bc.center, size = bc == null ? Vector3.one : bc.size;
+				Transform t = col.transform;
+				aabb = WorldBox(t, center, size);
+				Vector3 half = Vector3.Scale(size * 0.5f, t.lossyScale);
+				Vector3 f = t.rotation * Vector3.forward;
+				f.y = 0;
+				az = f.sqrMagnitude < 1e-6f ? Vector3.forward : f.normalized;
+				ax = new Vector3(az.z, 0, -az.x);
+				hx = Math.Abs(half.x); hz = Math.Abs(half.z);
+				c = aabb.center; ymin = aabb.min.y; ymax = aabb.max.y;
+			}
+
+			public float Radius(Vector3 n) { return hx * Math.Abs(Vector3.Dot(ax, n)) + hz * Math.Abs(Vector3.Dot(az, n)); }
+		}
+
+		/// <summary>Separating axes: false when further apart than margin, else the shallowest axis (pointing from b to a) and its depth.</summary>
+		static bool Overlap(Box a, Box b, float margin, out Vector3 normal, out float depth)
+		{
+			normal = Vector3.up; depth = Math.Min(a.ymax, b.ymax) - Math.Max(a.ymin, b.ymin);
+			if (depth + margin <= 0) return false;
+			if (a.c.y < b.c.y) normal = Vector3.down;
+			Vector3 d = a.c - b.c;
+			foreach (Vector3 n in new[] { a.ax, a.az, b.ax, b.az })
+			{
+				float dist = Vector3.Dot(d, n);
+				float pen = a.Radius(n) + b.Radius(n) - Math.Abs(dist);
+				if (pen + margin <= 0) return false;
+				if (pen < depth) { depth = pen; normal = dist >= 0 ? n : -n; }
+			}
+			return true;
+		}
+
 		static List<Collider> Colliders()
 		{
 			List<Collider> list = new List<Collider>();
@@ -174,33 +220,44 @@ namespace UnityEngine
 					Rigidbody rb = go.GetComponent<Rigidbody>();
 					if (rb != null) rb.Integrate(dt);
 				}
-			List<Collider> all = Colliders();
-			Bounds[] boxes = all.Select(c => c.bounds).ToArray();
-			Rigidbody[] bodies = all.Select(c => c.attachedRigidbody).ToArray();
+			List<Box> moving = new List<Box>(), still = new List<Box>();
+			foreach (Collider c in Colliders())
+			{
+				Box b = new Box(c);
+				(b.body == null ? still : moving).Add(b);
+			}
+			still.Sort((p, q) => p.aabb.min.x.CompareTo(q.aabb.min.x));
+			float widest = still.Count == 0 ? 0 : still.Max(b => b.aabb.size.x);
+			float[] starts = still.Select(b => b.aabb.min.x).ToArray();
 			HashSet<long> nowTriggers = new HashSet<long>(), nowContacts = new HashSet<long>();
 			List<KeyValuePair<Collider[], Collision[]>> entered = new List<KeyValuePair<Collider[], Collision[]>>();
 			List<Collider[]> triggerEnter = new List<Collider[]>();
-			for (int i = 0; i < all.Count; i++)
+			for (int i = 0; i < moving.Count; i++)
 			{
-				if (bodies[i] == null) continue;
-				for (int j = 0; j < all.Count; j++)
+				Box a = moving[i];
+				List<Box> others = moving.Skip(i + 1).ToList();
+				int k = Array.BinarySearch(starts, a.aabb.min.x - widest);
+				for (k = k < 0 ? ~k : k; k < still.Count && still[k].aabb.min.x <= a.aabb.max.x; k++) others.Add(still[k]);
+				foreach (Box b in others)
 				{
-					if (j == i || (bodies[j] != null && j < i) || bodies[i] == bodies[j]) continue;
-					if (!boxes[i].Intersects(boxes[j])) continue;
-					Collider a = all[i], b = all[j];
-					long key = Key(a, b);
-					if (ignored.Contains(key)) continue;
-					pairColliders[key] = new[] { a, b };
-					if (a.isTrigger || b.isTrigger)
+					if (a.body == b.body || !a.aabb.Intersects(b.aabb)) continue;
+					long key = Key(a.collider, b.collider);
+					Vector3 n;
+					float depth;
+					// A contact lasts while the boxes stay within a few centimetres (Unity's contact offset).
+					if (ignored.Contains(key) || !Overlap(a, b, contacts.Contains(key) ? 0.05f : 0f, out n, out depth)) continue;
+					pairColliders[key] = new[] { a.collider, b.collider };
+					if (a.collider.isTrigger || b.collider.isTrigger)
 					{
 						nowTriggers.Add(key);
-						if (!triggers.Contains(key)) triggerEnter.Add(new[] { a, b });
+						if (!triggers.Contains(key)) triggerEnter.Add(new[] { a.collider, b.collider });
 						continue;
 					}
-					Collision[] info = Resolve(a, bodies[i], boxes[i], b, bodies[j], boxes[j]);
+					if (depth <= 0) { nowContacts.Add(key); continue; }
+					Collision[] info = Resolve(a, b, n, depth);
 					if (info == null) continue;
 					nowContacts.Add(key);
-					if (!contacts.Contains(key)) entered.Add(new KeyValuePair<Collider[], Collision[]>(new[] { a, b }, info));
+					if (!contacts.Contains(key)) entered.Add(new KeyValuePair<Collider[], Collision[]>(new[] { a.collider, b.collider }, info));
 				}
 			}
 			List<long> ended = triggers.Where(k => !nowTriggers.Contains(k)).ToList();
@@ -210,6 +267,7 @@ namespace UnityEngine
 			foreach (long k in ended)
 			{
 				Collider[] p = pairColliders[k];
+				pairColliders.Remove(k);
 				if (p[0].destroyed || p[1].destroyed || !p[0].gameObject.active || !p[1].gameObject.active) continue;
 				Send(p[0], "OnTriggerExit", p[1]); Send(p[1], "OnTriggerExit", p[0]);
 			}
@@ -228,32 +286,27 @@ namespace UnityEngine
 			if (rb != null && rb.gameObject != c.gameObject) Engine.Notify(rb.gameObject, message, arg);
 		}
 
-		/// <summary>Pushes two overlapping boxes apart along the shallowest axis and exchanges momentum.</summary>
-		static Collision[] Resolve(Collider a, Rigidbody ra, Bounds ba, Collider b, Rigidbody rb, Bounds bb)
+		/// <summary>Pushes two overlapping boxes apart along n (from b to a) and exchanges momentum.</summary>
+		static Collision[] Resolve(Box a, Box b, Vector3 n, float depth)
 		{
+			Rigidbody ra = a.body, rb = b.body;
 			float ia = ra == null || ra.isKinematic ? 0f : 1f / ra.mass;
 			float ib = rb == null || rb.isKinematic ? 0f : 1f / rb.mass;
 			if (ia + ib == 0f) return null;
-			Vector3 lo = Vector3.Max(ba.min, bb.min), hi = Vector3.Min(ba.max, bb.max);
-			Vector3 pen = hi - lo;
-			int axis = pen.x < pen.y ? (pen.x < pen.z ? 0 : 2) : (pen.y < pen.z ? 1 : 2);
-			Vector3 n = Vector3.zero;
-			n[axis] = ba.center[axis] >= bb.center[axis] ? 1f : -1f;
-			float depth = pen[axis];
-			if (ra != null) ra.position = ra.position + n * (depth * ia / (ia + ib));
-			if (rb != null) rb.position = rb.position - n * (depth * ib / (ia + ib));
+			if (ia > 0) ra.position = ra.position + n * (depth * ia / (ia + ib));
+			if (ib > 0) rb.position = rb.position - n * (depth * ib / (ia + ib));
 			Vector3 va = ra == null ? Vector3.zero : ra.velocity, vb = rb == null ? Vector3.zero : rb.velocity;
 			Vector3 rel = va - vb;
 			float vn = Vector3.Dot(rel, n);
 			float j = vn < 0 ? -(1f + Restitution) * vn / (ia + ib) : 0f;
-			if (ra != null && ia > 0) ra.velocity = va + n * (j * ia);
-			if (rb != null && ib > 0) rb.velocity = vb - n * (j * ib);
-			Vector3 point = (lo + hi) * 0.5f;
+			if (ia > 0) ra.velocity = va + n * (j * ia);
+			if (ib > 0) rb.velocity = vb - n * (j * ib);
+			Vector3 point = a.c - n * (n.y != 0 ? (a.ymax - a.ymin) * 0.5f : a.Radius(n));
 			return new[]
 			{
-				new Collision { relativeVelocity = rel, rigidbody = rb, collider = b, impactForceSum = n * (j * ia),
+				new Collision { relativeVelocity = rel, rigidbody = rb, collider = b.collider, impactForceSum = n * (j * ia),
 					contacts = new[] { new ContactPoint { point = point, normal = n } } },
-				new Collision { relativeVelocity = -rel, rigidbody = ra, collider = a, impactForceSum = -n * (j * ib),
+				new Collision { relativeVelocity = -rel, rigidbody = ra, collider = a.collider, impactForceSum = -n * (j * ib),
 					contacts = new[] { new ContactPoint { point = point, normal = -n } } }
 			};
 		}
@@ -261,24 +314,28 @@ namespace UnityEngine
 		public static bool Raycast(Vector3 origin, Vector3 direction, out RaycastHit hitInfo, float distance, int layerMask)
 		{
 			hitInfo = new RaycastHit();
-			Vector3 d = direction.normalized;
+			Vector3 dir = direction.normalized;
 			bool found = false;
 			foreach (Collider c in Colliders())
 			{
 				if ((layerMask & (1 << c.gameObject.layer)) == 0) continue;
-				Bounds box = c.bounds;
-				float tmin = 0f, tmax = distance;
+				Box box = new Box(c);
+				// In the box's frame: x along ax, y up, z along az.
+				Vector3 o = origin - box.c;
+				Vector3 lo = new Vector3(Vector3.Dot(o, box.ax), o.y, Vector3.Dot(o, box.az));
+				Vector3 ld = new Vector3(Vector3.Dot(dir, box.ax), dir.y, Vector3.Dot(dir, box.az));
+				Vector3 half = new Vector3(box.hx, (box.ymax - box.ymin) * 0.5f, box.hz);
+				float tmin = 0f, tmax = distance, sign = 0f;
 				int hitAxis = -1;
-				float sign = 0f;
 				bool miss = false;
 				for (int k = 0; k < 3 && !miss; k++)
 				{
-					if (Math.Abs(d[k]) < 1e-8f)
+					if (Math.Abs(ld[k]) < 1e-8f)
 					{
-						if (origin[k] < box.min[k] || origin[k] > box.max[k]) miss = true;
+						if (Math.Abs(lo[k]) > half[k]) miss = true;
 						continue;
 					}
-					float t1 = (box.min[k] - origin[k]) / d[k], t2 = (box.max[k] - origin[k]) / d[k];
+					float t1 = (-half[k] - lo[k]) / ld[k], t2 = (half[k] - lo[k]) / ld[k];
 					float s = -1f;
 					if (t1 > t2) { float tmp = t1; t1 = t2; t2 = tmp; s = 1f; }
 					if (t1 > tmin) { tmin = t1; hitAxis = k; sign = s; }
@@ -286,9 +343,8 @@ namespace UnityEngine
 					if (tmin > tmax) miss = true;
 				}
 				if (miss || (found && tmin >= hitInfo.distance)) continue;
-				Vector3 normal = Vector3.zero;
-				if (hitAxis >= 0) normal[hitAxis] = sign;
-				hitInfo = new RaycastHit { point = origin + d * tmin, normal = normal, distance = tmin, collider = c };
+				Vector3 normal = hitAxis == 0 ? box.ax * sign : hitAxis == 2 ? box.az * sign : hitAxis == 1 ? Vector3.up * sign : -dir;
+				hitInfo = new RaycastHit { point = origin + dir * tmin, normal = normal, distance = tmin, collider = c };
 				found = true;
 			}
 			return found;
@@ -302,8 +358,11 @@ namespace UnityEngine
 		{
 			return Colliders().Where(c =>
 			{
-				Bounds b = c.bounds;
-				Vector3 p = Vector3.Max(b.min, Vector3.Min(position, b.max));
+				Box b = new Box(c);
+				Vector3 d = position - b.c;
+				float x = Mathf.Clamp(Vector3.Dot(d, b.ax), -b.hx, b.hx), z = Mathf.Clamp(Vector3.Dot(d, b.az), -b.hz, b.hz);
+				Vector3 p = b.c + b.ax * x + b.az * z;
+				p.y = Mathf.Clamp(position.y, b.ymin, b.ymax);
 				return (p - position).sqrMagnitude <= radius * radius;
 			}).ToArray();
 		}
