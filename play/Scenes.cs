@@ -156,7 +156,9 @@ public static class Scenes
 		c.PoliceChasingList = new List<GameObject>(c.PoliceList);
 		c.copterRef = Cube("police_copter", r, new Vector3(0, 15, -20), new Vector3(3, 2, 8), Mat("police"));
 
-		GameObject lights = Obj("police_lights", c.PoliceList[0].transform, new Vector3(-5, 1.4f, -12));
+		// On the scene root, beside the first police car: OnDefaultPage switches the chasing police on
+		// recursively, which would light both colours at once if the bar were their child.
+		GameObject lights = Obj("police_lights", r, new Vector3(-5, 1.4f, -12));
 		lights.AddComponent<StartScenePoliceLights>();
 		Obj("light_red_fx", lights.transform, new Vector3(-5.4f, 1.4f, -12)).AddComponent<Light>().color = Color.red;
 		Obj("light_blu_fx", lights.transform, new Vector3(-4.6f, 1.4f, -12)).AddComponent<Light>().color = Color.blue;

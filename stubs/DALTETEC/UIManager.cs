@@ -130,6 +130,9 @@ public class UIManager : MonoBehaviour
 	public List<string> Draw()
 	{
 		List<string> lines = new List<string>();
+		// The fade covers the 3D scene; the UI stays on top of it (the loading page is read through it).
+		Fader fader = GetComponent<Fader>();
+		if (fader != null && fader.Alpha > 0.001f) lines.Add(string.Format("fade to black {0:F0}% (the 3D scene, under the UI)", fader.Alpha * 100));
 		foreach (UIElement e in elements)
 			if (e.Visibility && e.owner == null && e.Color.a > 0.01f) lines.Add(e.Describe());
 		foreach (Button b in buttons)
@@ -137,8 +140,6 @@ public class UIManager : MonoBehaviour
 		foreach (PopupsHolder h in holders)
 			if (h.FrontPopup != null) lines.Add("popups " + h.name + ": " + string.Join(", ", h.Stack.Select(p => p.name)));
 		if (DaltavikUIManager.Instance.showLangSelector) lines.Add("language selector");
-		Fader fader = GetComponent<Fader>();
-		if (fader != null && fader.Alpha > 0.001f) lines.Add(string.Format("fade to black {0:F0}%", fader.Alpha * 100));
 		return lines;
 	}
 }
