@@ -264,6 +264,8 @@ public static class Missions
 		};
 	}
 
+	static float Heading(Vector3 d) { return (Mathf.Rad2Deg * (float)System.Math.Atan2(d.x, d.z) + 360f) % 360f; }
+
 	/// <summary>What a person sees of the race besides the HUD.</summary>
 	public static IEnumerable<string> Describe()
 	{
@@ -277,6 +279,14 @@ public static class Missions
 			turbo.turboLevel, turbo.TurboPerc() * 100, vp.EngineNitroPower > 0 ? " BOOST" : "", g.BigBrotherValue,
 			g.bigBrotherRef.active ? " (truck out)" : g.bigBrotherDisabled ? " (disabled)" : "");
 		if (p.GetComponent<VehicleAIBase>().autopilot) yield return "autopilot drives";
+		Token next = td.Token;
+		float ahead = td.TrackPosition;
+		while (next.type != Token.TokenType.Curve && ahead < td.TrackPosition + 2000) { ahead += 50; next = RacingManager.Instance.track.TokenAt(ahead); }
+		DALTETECVector3 at, dir;
+		RacingManager.Instance.track.EvaluateAt(td.TrackBranch, ahead, 0, 7, out at, out dir);
+		yield return string.Format("road: {0}, heading {1:F0} deg (car {2:F0} deg)", next.type == Token.TokenType.Curve ?
+			(next.curveDir < 0 ? "bends left" : "bends right") + (td.Token == next ? " here" : " in " + (ahead - td.TrackPosition).ToString("F0") + " m") : "straight",
+			Heading(td.TokenTangent), Heading(p.transform.forward));
 		FiniteStateMachine fsm = LH3Camera.Instance.GetComponent<FiniteStateMachine>();
 		yield return string.Format("camera: {0}, fov {1:F0}", fsm.State >= 0 ? fsm.stateNames[fsm.State] : "none", LH3Camera.Instance.camera.fieldOfView);
 		foreach (string kind in new[] { "police", "traffic" })

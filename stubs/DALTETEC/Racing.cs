@@ -64,7 +64,7 @@ namespace DALTETEC.Racing
 			}
 		}
 
-		internal Token TokenAt(float trackPosition)
+		public Token TokenAt(float trackPosition)
 		{
 			int lo = 0, hi = tokens.Count - 1;
 			while (lo < hi)

@@ -89,6 +89,9 @@ namespace DALTETEC.UI
 		internal string NameOf(Rect imageRect)
 		{
 			foreach (KeyValuePair<string, Rect> kv in rects)
+				if (imageRect.x == kv.Value.x && imageRect.y == kv.Value.y) return kv.Key;
+			// A cropped image (a bar filling up) still lies inside its overlay's rect.
+			foreach (KeyValuePair<string, Rect> kv in rects)
 				if (imageRect.x >= kv.Value.x && imageRect.x < kv.Value.xMax && imageRect.y >= kv.Value.y && imageRect.y <= kv.Value.yMax) return kv.Key;
 			return "(" + imageRect.x + "," + imageRect.y + ")";
 		}

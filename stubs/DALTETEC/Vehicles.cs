@@ -111,8 +111,16 @@ public abstract class VehicleBody : MonoBehaviour, IVehiclePhysics
 		if (ai != null && ai.Driving) ai.Drive(this);
 		else if (keyboard != null && keyboard.enabled) keyboard.Drive(this);
 		// On a flat world a car on its wheels sits at y 0; above that it is in the air and tumbles freely.
-		if (!Drives || rb.isKinematic || transform.up.y < 0.5f || transform.position.y > 0.5f) return;
 		float dt = Time.fixedDeltaTime;
+		if (rb.isKinematic || transform.position.y > 0.5f) return;
+		if (!Drives || transform.up.y < 0.5f)
+		{
+			// Nothing drives it (or it lies on its side): it slides to a stop.
+			Vector3 h = new Vector3(rb.velocity.x, 0, rb.velocity.z);
+			float slow = System.Math.Min(h.magnitude, 8f * dt);
+			rb.velocity -= h.normalized * slow;
+			return;
+		}
 		Vector3 f = FlatForward, r = new Vector3(f.z, 0, -f.x), v = rb.velocity;
 		float vf = Vector3.Dot(v, f), vl = Vector3.Dot(v, r), top = TopSpeed;
 		if (throttle > 0 && vf < top) vf = System.Math.Min(top, vf + throttle * Acceleration * dt);
@@ -120,7 +128,8 @@ public abstract class VehicleBody : MonoBehaviour, IVehiclePhysics
 		else vf -= System.Math.Sign(vf) * System.Math.Min(System.Math.Abs(vf), 2f * dt);
 		if (vf > top) vf = System.Math.Max(top, vf - braking * dt);
 		vl *= System.Math.Max(0, 1 - grip * dt);
-		float yaw = steer * steerRate * dt * Mathf.Clamp01(System.Math.Abs(vf) / 8f) * System.Math.Sign(vf);
+		// Steering bites from walking pace and softens toward top speed, as a road car's does.
+		float yaw = steer * steerRate * dt * Mathf.Clamp01(System.Math.Abs(vf) / 8f) * System.Math.Sign(vf) * (1f - 0.7f * Mathf.Clamp01(System.Math.Abs(vf) / maxSpeed));
 		rb.velocity = f * vf + r * vl + Vector3.up * v.y;
 		rb.rotation = Quaternion.LookRotation(Quaternion.AngleAxis(yaw, Vector3.up) * f);
 		rb.angularVelocity = Vector3.zero;

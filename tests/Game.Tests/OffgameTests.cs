@@ -6,16 +6,6 @@ using Xunit;
 /// <summary>The pages outside the race: main page, car choice, comics, help, nav bar, saved progress.</summary>
 public class OffgameTests : Play
 {
-	/// <summary>Saved progress from an earlier run: "key type value" lines.</summary>
-	void Saved(params string[] lines)
-	{
-		File.WriteAllLines(prefs, lines.Select(l => l.Replace(' ', '\t')));
-	}
-
-	string Page { get { return Screen()[0]; } }
-
-	bool On(int page, string name) { return Page.Contains("| page " + page + " " + name + " |"); }
-
 	string Playing { get { return Line("music "); } }
 
 	/// <summary>What Gameplay does when a mission is won: the record for the reward page, then the reward page.</summary>

@@ -24,6 +24,32 @@ public abstract class Play : System.IDisposable
 
 	protected List<string> Screen() { return Host.Screen(); }
 
+	/// <summary>Saved progress from an earlier run: "key type value" lines.</summary>
+	protected void Saved(params string[] lines)
+	{
+		File.WriteAllLines(prefs, lines.Select(l => l.Replace(' ', '\t')));
+	}
+
+	protected string Page { get { return Screen()[0]; } }
+
+	protected bool On(int page, string name) { return Page.Contains("| page " + page + " " + name + " |"); }
+
+	/// <summary>From a fresh start through the comics and the loading page to the race, until the player drives.</summary>
+	protected void StartMission(int level)
+	{
+		if (level > 1) Saved("levelId int " + level);
+		Boot();
+		Do("wait 1");
+		if (level == 1)
+		{
+			Click("{btn_sp_play}");
+			for (int i = 0; i < 3; i++) Click("{btn_sp_continue}");
+		}
+		else Click("{btn_sp_continue}");
+		Click("{btn_sp_play}");
+		for (int i = 0; i < 1000 && (Gameplay.Instance == null || Gameplay.Instance.Status != Gameplay.GameplayStatus.PLAY); i++) Do("wait 0.1");
+	}
+
 	protected string Line(string start) { return Screen().FirstOrDefault(l => l.StartsWith(start)); }
 
 	protected bool Shows(string fragment) { return Screen().Any(l => l.Contains(fragment)); }
