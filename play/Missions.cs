@@ -4,6 +4,27 @@ using DALTETEC.Math;
 using DALTETEC.Racing;
 using UnityEngine;
 
+/// <summary>The objects of the mission scene being built, for the builders of its other parts.</summary>
+public class MissionScene
+{
+	public int level;
+	public Transform root;
+	public Track track;
+	public GameObject player, camera, truck, explosion, sparkles;
+	public VehiclePhysics physics;
+	public Gameplay gameplay;
+
+	/// <summary>Puts an object on the road at a track position and lateral value, facing along the road.</summary>
+	public GameObject Place(GameObject go, float trackPos, float trasversal)
+	{
+		DALTETECVector3 pos, dir;
+		track.EvaluateAt(null, trackPos, trasversal, 7, out pos, out dir);
+		go.transform.position = pos;
+		go.transform.rotation = Quaternion.LookRotation(dir);
+		return go;
+	}
+}
+
 /// <summary>
 /// The five mission scenes (placeholder art: boxes, silent clips): a level root holding the game's
 /// scripts, the track, the player's car, the police and traffic pools and the big truck, and the
@@ -249,6 +270,14 @@ public static class Missions
 		traffic.carPrefabs = new[] { sedan, van, sedan, coneCar, van, sedan, tanker, van, sedan, van };
 
 		Obj("red_and_blue_lights", r).AddComponent<RedAndBlueLights>();
+
+		MissionScene scene = new MissionScene
+		{
+			level = level, root = r, track = track, player = rb, camera = cam, truck = truck, explosion = expl,
+			sparkles = sparkles, physics = physics, gameplay = gameplay
+		};
+		Opponents.Build(scene);
+		Traps.Build(scene);
 	}
 
 	/// <summary>Police by track progress: more cars further on, shooters from mission 2.</summary>
