@@ -172,13 +172,21 @@ public static class Missions
 		GameObject ground = Obj("Ground", r);
 		ground.transform.position = new Vector3(0, -0.5f, 0);
 		ground.AddComponent<BoxCollider>().size = new Vector3(40000, 1, 40000);
-		for (float s = 0; s < track.Length; s += 20f)
-			for (int side = -1; side <= 1; side += 2)
-			{
-				GameObject wall = Obj("Wall", r);
-				Place(wall, track, s + 10f, side * 1.3f);
-				wall.AddComponent<BoxCollider>().size = new Vector3(1f, 1.5f, 20f);
-			}
+		// Walls along both edges: one per straight, pieces of 6 degrees along the curves.
+		float at = 0;
+		foreach (string spec in Layouts[level - 1].Split(' '))
+		{
+			float v = float.Parse(spec.Substring(1), System.Globalization.CultureInfo.InvariantCulture);
+			float length = spec[0] == 'S' ? v : 300f * v * Mathf.Deg2Rad;
+			int pieces = spec[0] == 'S' ? 1 : (int)System.Math.Ceiling(v / 6f);
+			for (int i = 0; i < pieces; i++)
+				for (int side = -1; side <= 1; side += 2)
+				{
+					GameObject wall = Place(Obj("Wall", r), track, at + (i + 0.5f) * length / pieces, side * 1.3f);
+					wall.AddComponent<BoxCollider>().size = new Vector3(1f, 1.5f, length / pieces + 0.5f);
+				}
+			at += length;
+		}
 
 		Place(Obj("Finish", r), track, track.Length - FinishBeforeEnd, 0).AddComponent<VehicleTrackData>();
 
@@ -326,7 +334,8 @@ public static class Missions
 				bool isPolice = v.GetComponent<PoliceAI>() != null;
 				if ((kind == "police") != isPolice || (!isPolice && v.GetComponent<TrafficCar>() == null)) continue;
 				Health h = v.GetComponent<Health>();
-				near.Add(string.Format("{0}{1:+0;-0}m{2}", v.name.Replace("(Clone)", ""), v.TrackPosition - td.TrackPosition, h.Energy <= 0 ? " wrecked" : ""));
+				near.Add(string.Format("{0}{1:+0;-0}m lane {2:+0.00;-0.00}{3}", v.name.Replace("(Clone)", ""), v.TrackPosition - td.TrackPosition,
+					v.Trasversal, h.Energy <= 0 ? " wrecked" : ""));
 			}
 			yield return kind + ": " + (near.Count == 0 ? "none" : string.Join(", ", near));
 		}
