@@ -184,10 +184,10 @@ namespace UnityEngine
 		public static implicit operator GUIStyle(string str) { return new GUIStyle { name = str }; }
 	}
 
-	/// <summary>Immediate-mode GUI: labels are logged, a button reports a mouse release inside it.</summary>
+	/// <summary>Immediate-mode GUI: labels go to the log, a button reports a mouse release inside it.</summary>
 	public static class GUI
 	{
-		public static void Label(Rect position, string text) { }
+		public static void Label(Rect position, string text) { Debug.Log("GUI " + position + ": " + text); }
 		public static bool Button(Rect position, string text, GUIStyle style)
 		{
 			Vector3 m = Input.mousePosition;
