@@ -267,7 +267,8 @@ public static class Missions
 		traffic.playerTrackData = rb.GetComponent<VehicleTrackData>();
 		TrafficCar sedan = Traffic("sedan", expl, false, false), van = Traffic("van", expl, false, false);
 		TrafficCar coneCar = Traffic("cone_car", expl, false, true), tanker = Traffic("tanker", expl, true, false);
-		traffic.carPrefabs = new[] { sedan, van, sedan, coneCar, van, sedan, tanker, van, sedan, van };
+		// A car is taken from the front of the pool, and few are in play at once: the tank truck comes third.
+		traffic.carPrefabs = new[] { sedan, van, tanker, coneCar, sedan, van, sedan, van, sedan, van };
 
 		Obj("red_and_blue_lights", r).AddComponent<RedAndBlueLights>();
 
@@ -303,12 +304,14 @@ public static class Missions
 		VehicleTrackData td = p.GetComponent<VehicleTrackData>();
 		VehiclePhysics vp = p.GetComponent<VehiclePhysics>();
 		Turbo turbo = p.GetComponent<Turbo>();
-		yield return string.Format("race: {0} | {1:F0} km/h | track {2:F0} m, finish {3:F0} m, lane {4:+0.00;-0.00} | energy {5:F0} | captured {6:F0} | turbo x{7} {8:F0}%{9} | truck {10:F0}{11}",
+		yield return string.Format("race: {0} | {1:F0} km/h | track {2:F0} m, finish {3:F0} m, lane {4:+0.00;-0.00;0.00} | energy {5:F0} | captured {6:F0} | turbo x{7} {8:F0}%{9} | truck {10:F0}{11}",
 			g.Status, vp.Speed, td.TrackPosition, g.FinishTrackPos, td.Trasversal, p.GetComponent<Health>().Energy, g.CapturedValue,
 			turbo.turboLevel, turbo.TurboPerc() * 100, vp.EngineNitroPower > 0 ? " BOOST" : "", g.BigBrotherValue,
 			g.bigBrotherRef.active ? " (truck out)" : g.bigBrotherDisabled ? " (disabled)" : "");
 		if (p.GetComponent<VehicleAIBase>().autopilot) yield return "autopilot drives";
 		Token next = td.Token;
+		// The frame the scene loads, before LH3Game builds the track, there is no road yet.
+		if (next == null) yield break;
 		float ahead = td.TrackPosition;
 		while (next.type != Token.TokenType.Curve && ahead < td.TrackPosition + 2000) { ahead += 50; next = RacingManager.Instance.track.TokenAt(ahead); }
 		DALTETECVector3 at, dir;
@@ -326,9 +329,10 @@ public static class Missions
 				bool isPolice = v.GetComponent<PoliceAI>() != null;
 				if ((kind == "police") != isPolice || (!isPolice && v.GetComponent<TrafficCar>() == null)) continue;
 				Health h = v.GetComponent<Health>();
-				near.Add(string.Format("{0}{1:+0;-0}m{2}", v.name.Replace("(Clone)", ""), v.TrackPosition - td.TrackPosition, h.Energy <= 0 ? " wrecked" : ""));
+				near.Add(string.Format("{0}{1:+0;-0;0}m{2}", v.name.Replace("(Clone)", ""), v.TrackPosition - td.TrackPosition, h.Energy <= 0 ? " wrecked" : ""));
 			}
 			yield return kind + ": " + (near.Count == 0 ? "none" : string.Join(", ", near));
 		}
+		foreach (string line in Opponents.Describe(p)) yield return line;
 	}
 }

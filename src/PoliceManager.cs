@@ -285,9 +285,10 @@ public class PoliceManager : MonoBehaviour {
 					SpawnPolice(PoliceType.BASE2);
 				}
 				
-				// The index moves on only when every count exactly equals its limit, so a step
-				// with lower limits than the counts already active never advances.
-				if (ShooterCount == maxShooter && Base1Count == maxBase1 && Base2Count == maxBase2) {
+				// The index moves on only once the player has passed the step's fraction and every
+				// count exactly equals its limit, so a step with lower limits than the counts already
+				// active never advances.
+				if (spawnSetupDataIdx < spawnSetupData.Length && spawnSetupData[spawnSetupDataIdx].trackPositionPerc < trackPositionPerc && ShooterCount == maxShooter && Base1Count == maxBase1 && Base2Count == maxBase2) {
 					spawnSetupDataIdx++;
 				}
 								

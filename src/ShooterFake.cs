@@ -47,12 +47,12 @@ public class ShooterFake : MonoBehaviour {
 		
 		if (_shooting) {
 			// Alternates shooting and pausing phases, each 2 to 6 seconds long; player AI ends a
-			// burst at once.
+			// burst at once and starts none.
 			if (curTime - _shootTimer > 0.0f || _aiEnabled) {
 				_shooting = false;
 				_shootTimer = curTime + 2.0f + Random.Range(0.0f, 4.0f);
 			}
-		} else if (curTime - _shootTimer > 0.0f) {
+		} else if (curTime - _shootTimer > 0.0f && !_aiEnabled) {
 			_shooting = true;
 			_shootTimer = curTime + 2.0f + Random.Range(0.0f, 4.0f);
 		}
