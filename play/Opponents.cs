@@ -95,7 +95,8 @@ public static class Opponents
 			string name = p.name.Replace("(Clone)", "") + At(player, p.transform.position);
 			Transform chassis = p.transform.Cast<Transform>().First(t => t.name.Contains("chassis"));
 			GameObject red = chassis.Find("red_fx").gameObject, blue = chassis.Find("blu_fx").gameObject;
-			lights.Add(name + " " + (red.active ? "red" : blue.active ? "blue" : "off"));
+			float turned = Vector3.Angle(player.transform.forward, p.transform.forward);
+			lights.Add(name + " " + (red.active ? "red" : blue.active ? "blue" : "off") + (turned > 60 ? string.Format(", turned {0:F0} deg", turned) : ""));
 			Transform glass = chassis.Find("glass"), muzzle = chassis.Find("fx_muzzle");
 			if (glass == null) continue;
 			float open = Quaternion.Angle(Quaternion.identity, glass.localRotation);

@@ -51,22 +51,16 @@ public class OpponentTests : Play
 		return found();
 	}
 
-	/// <summary>Mission 2 at 30% of the road, where the police bring a shooter; it is put ahead of the player, alone.</summary>
-	PoliceAI ShooterAhead()
+	[Fact]
+	public void AShooterAheadOpensItsWindowAndShootsThePlayerButNotTheAutopilot()
 	{
+		// At 30% of mission 2 the police bring a shooter; it is put ahead of the player, alone.
 		StartMission(2);
 		Do("wait 3.2");
 		Teleport(Road.Length * 0.3f, 0.25f, 45);
 		PoliceAI shooter = Wait(() => Cops.FirstOrDefault(p => p.policeType == PoliceManager.PoliceType.SHOOTER), 3);
 		foreach (PoliceAI p in Cops) if (p != shooter) p.gameObject.SetActiveRecursively(false);
 		Place(shooter.gameObject, 12, 0.25f, 45);
-		return shooter;
-	}
-
-	[Fact]
-	public void AShooterAheadOpensItsWindowAndShootsThePlayerButNotTheAutopilot()
-	{
-		PoliceAI shooter = ShooterAhead();
 		Player.SendMessage("SetAIEnabled", true);
 		Do("wait 1.5");
 		Assert.Contains("window open 75 deg, aiming", Line("shooters: "));
