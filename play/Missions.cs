@@ -238,7 +238,9 @@ public static class Missions
 		BoxCollider truckBox = truck.AddComponent<BoxCollider>();
 		truckBox.size = new Vector3(3, 3.5f, 12);
 		truckBox.center = new Vector3(0, 1.75f, 0);
-		truck.AddComponent<AudioSource>().clip = Scenes.Clip("truck_engine", 4);
+		AudioSource engine = truck.AddComponent<AudioSource>();
+		engine.clip = Scenes.Clip("truck_engine", 4);
+		engine.loop = true;
 		Animation anim = truck.AddComponent<Animation>();
 		anim.AddClip(new AnimationClip("PlayerEnters", 2f), "PlayerEnters");
 		anim.AddClip(new AnimationClip("PlayerExits", 2f), "PlayerExits");
@@ -330,5 +332,6 @@ public static class Missions
 			}
 			yield return kind + ": " + (near.Count == 0 ? "none" : string.Join(", ", near));
 		}
+		foreach (string line in Traps.Describe()) yield return line;
 	}
 }

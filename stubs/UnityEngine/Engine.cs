@@ -209,11 +209,11 @@ namespace UnityEngine
 				if (b.started && Live(b)) Invoke(b, method, null);
 		}
 
-		static readonly Dictionary<KeyValuePair<Type, string>, MethodInfo> methods = new Dictionary<KeyValuePair<Type, string>, MethodInfo>();
+		static readonly Dictionary<(Type, string), MethodInfo> methods = new Dictionary<(Type, string), MethodInfo>();
 
 		internal static MethodInfo FindMethod(Type type, string name)
 		{
-			KeyValuePair<Type, string> key = new KeyValuePair<Type, string>(type, name);
+			(Type, string) key = (type, name);
 			MethodInfo mi;
 			if (methods.TryGetValue(key, out mi)) return mi;
 			for (Type t = type; t != null && t != typeof(Component); t = t.BaseType)

@@ -226,18 +226,26 @@ namespace UnityEngine
 				Box b = new Box(c);
 				(b.body == null ? still : moving).Add(b);
 			}
-			still.Sort((p, q) => p.aabb.min.x.CompareTo(q.aabb.min.x));
-			float widest = still.Count == 0 ? 0 : still.Max(b => b.aabb.size.x);
-			float[] starts = still.Select(b => b.aabb.min.x).ToArray();
+			// Still colliders are looked up along the axis they spread most on (the road's way); the few
+			// very long ones (the ground) meet every body.
+			int axis = still.Count > 0 && still.Max(b => b.c.x) - still.Min(b => b.c.x) < still.Max(b => b.c.z) - still.Min(b => b.c.z) ? 2 : 0;
+			List<Box> wide = still.Where(b => b.aabb.size[axis] > 500f).ToList();
+			still.RemoveAll(b => b.aabb.size[axis] > 500f);
+			still.Sort((p, q) => p.aabb.min[axis].CompareTo(q.aabb.min[axis]));
+			float widest = still.Count == 0 ? 0 : still.Max(b => b.aabb.size[axis]);
+			float[] starts = still.Select(b => b.aabb.min[axis]).ToArray();
 			HashSet<long> nowTriggers = new HashSet<long>(), nowContacts = new HashSet<long>();
 			List<KeyValuePair<Collider[], Collision[]>> entered = new List<KeyValuePair<Collider[], Collision[]>>();
 			List<Collider[]> triggerEnter = new List<Collider[]>();
+			List<Box> others = new List<Box>();
 			for (int i = 0; i < moving.Count; i++)
 			{
 				Box a = moving[i];
-				List<Box> others = moving.Skip(i + 1).ToList();
-				int k = Array.BinarySearch(starts, a.aabb.min.x - widest);
-				for (k = k < 0 ? ~k : k; k < still.Count && still[k].aabb.min.x <= a.aabb.max.x; k++) others.Add(still[k]);
+				others.Clear();
+				for (int j = i + 1; j < moving.Count; j++) others.Add(moving[j]);
+				others.AddRange(wide);
+				int k = Array.BinarySearch(starts, a.aabb.min[axis] - widest);
+				for (k = k < 0 ? ~k : k; k < still.Count && starts[k] <= a.aabb.max[axis]; k++) others.Add(still[k]);
 				foreach (Box b in others)
 				{
 					if (a.body == b.body || !a.aabb.Intersects(b.aabb)) continue;
