@@ -12,11 +12,12 @@ using UnityEngine;
 /// </summary>
 public static class Traps
 {
-	/// <summary>Where the four road traps lie (metres along the track); each mission takes them in another order.</summary>
-	public static readonly float[] TrapPositions = { 900f, 1800f, 2700f, 3600f };
+	/// <summary>Where the five road traps lie (metres along the track); each mission takes them in another order.</summary>
+	public static readonly float[] TrapPositions = { 900f, 1700f, 2500f, 3300f, 4100f };
 	static readonly TrapBehaviour.TrapType[] Order =
 	{
-		TrapBehaviour.TrapType.Gate, TrapBehaviour.TrapType.Sign, TrapBehaviour.TrapType.Overpass, TrapBehaviour.TrapType.PoliceBlock
+		TrapBehaviour.TrapType.Gate, TrapBehaviour.TrapType.Sign, TrapBehaviour.TrapType.Overpass, TrapBehaviour.TrapType.PoliceBlock,
+		TrapBehaviour.TrapType.Truck
 	};
 	/// <summary>The final trap lies this far before the finish.</summary>
 	public const float FinalBeforeFinish = 600f;
@@ -25,7 +26,7 @@ public static class Traps
 	/// <summary>A police block is set off this far before its cars, so they are up in the air when the player passes.</summary>
 	public const float BlockTriggerAhead = 45f;
 	public const float BonusStart = 1000f, BonusStep = 150f;
-	public static readonly float[] RampPositions = { 1300f, 2250f, 3150f, 4100f };
+	public static readonly float[] RampPositions = { 1300f, 2100f, 2900f, 3700f };
 	static readonly float[] BonusLanes = { 0.75f, 0.25f, -0.25f, 0.75f, 0.25f, -0.75f };
 	static readonly string[] Cities = { "FortSumner", "Wichita", "PineBluff", "Madison", "Washington" };
 
@@ -102,7 +103,7 @@ public static class Traps
 		GameObject group = scene.Place(Obj("trap_" + name, parent), trackPos, 0);
 		Transform g = group.transform;
 
-		GameObject behaviourGo = Obj(name, g);
+		GameObject behaviourGo = Obj("zone", g);
 		Trigger(behaviourGo, new Vector3(0, 2.5f, type == TrapBehaviour.TrapType.PoliceBlock ? -BlockTriggerAhead * 0.5f : 0),
 			new Vector3(22, 5, type == TrapBehaviour.TrapType.PoliceBlock ? BlockTriggerAhead + 15f : ZoneLength));
 		behaviourGo.AddComponent<AudioSource>().clip = Scenes.Clip("trap_" + name, 3);
@@ -121,6 +122,11 @@ public static class Traps
 				break;
 			case TrapBehaviour.TrapType.Overpass:
 				Part("overpass_deck", trap.transform, new Vector3(0, 6.5f, 0), new Vector3(26, 1.2f, 10), m);
+				break;
+			case TrapBehaviour.TrapType.Truck:
+				// A lorry beside the road that jackknifes across it.
+				Part("lorry_cab", trap.transform, new Vector3(11, 1.6f, 8), new Vector3(2.6f, 3.2f, 3), m);
+				Part("lorry_trailer", trap.transform, new Vector3(11, 1.8f, -2), new Vector3(2.6f, 3.6f, 13), m);
 				break;
 			case TrapBehaviour.TrapType.Final:
 				Part("final_gantry", trap.transform, new Vector3(0, 7.5f, 0), new Vector3(20, 1, 1), m);
@@ -263,7 +269,7 @@ public static class Traps
 				if (s.name.StartsWith("police_chassis") && s.renderer.sharedMaterial.name == "burned") burned++;
 			}
 			if (burned > 0) parts += " (" + burned + " cars burned by the truck)";
-			near.Add(t.name + " " + Offset(t.transform, here) + (sprung ? " sprung" : t.Activated ? " going off" : " armed") + parts);
+			near.Add(t.trapType.ToString().ToLowerInvariant() + " " + Offset(t.transform, here) + (sprung ? " sprung" : t.Activated ? " going off" : " armed") + parts);
 		}
 		yield return "traps: " + (near.Count == 0 ? "none near" : string.Join(", ", near));
 		near.Clear();
