@@ -304,7 +304,8 @@ public static class Traps
 			}
 			VehicleTrackData td = g.bigBrotherRef.GetComponent<VehicleTrackData>();
 			bool shown = g.playerRef.transform.parent.GetComponentsInChildren<MeshRenderer>().Any(r => r.enabled);
-			yield return string.Format("truck: {0} | {1:+0;-0}m, lane {2:+0.00;-0.00} | car {3}", what, td.TrackPosition - here, td.Trasversal, shown ? "shown" : "hidden");
+			yield return string.Format("truck: {0} | {1:+0;-0}m, lane {2:+0.00;-0.00} | car {3}", what, System.Math.Round(td.TrackPosition - here), td.Trasversal,
+				shown ? "shown" : "hidden");
 		}
 	}
 }
