@@ -295,8 +295,8 @@ public class OpponentTests : Play
 		Assert.All(grid, p => Assert.False(p.gameObject.active));
 		PoliceAI fresh = Wait(() => Cops.FirstOrDefault(p => Now - p.spawnTime < 0.3f), 2);
 		float spawned = fresh.spawnTime;
-		Teleport(Player.GetComponent<VehicleTrackData>().TrackPosition + 300, 0.5f, 50);
-		Do("press Up", "wait " + (spawned + 3.8f - Now).ToString(System.Globalization.CultureInfo.InvariantCulture));
+		Teleport(Player.GetComponent<VehicleTrackData>().TrackPosition + 150, 0.5f, 45);
+		Do("wait " + (spawned + 3.8f - Now).ToString(System.Globalization.CultureInfo.InvariantCulture));
 		Assert.True(fresh.gameObject.active && fresh.distFromPlayer > 40);
 		Do("wait 0.3");
 		Assert.True(!fresh.gameObject.active || fresh.spawnTime > spawned);
