@@ -7,10 +7,6 @@ using Xunit;
 /// <summary>The opponents: shooters, destroyed cops, police lights, traffic crashes, tank trucks, the helicopter.</summary>
 public class OpponentTests : Play
 {
-	static Gameplay G { get { return Gameplay.Instance; } }
-	static GameObject Player { get { return G.playerRef; } }
-	static float Now { get { return TimeManager.Instance.MasterSource.TotalTime; } }
-	static float Energy { get { return Player.GetComponent<Health>().Energy; } }
 	static float Turbo { get { Turbo t = Player.GetComponent<Turbo>(); return t.turboLevel * 100 + t.TurboPerc() * 100; } }
 	static Track Road { get { return RacingManager.Instance.track; } }
 	static string CameraLine { get { return Missions.Describe().First(l => l.StartsWith("camera: ")); } }
@@ -23,23 +19,6 @@ public class OpponentTests : Play
 		car.rigidbody.position = pos;
 		car.rigidbody.rotation = Quaternion.LookRotation(dir);
 		car.rigidbody.velocity = (Vector3)dir * speed;
-	}
-
-	/// <summary>Moves the player's car to a track position, in a lane, driving along the road at speed.</summary>
-	static void Teleport(float trackPos, float lateral, float speed)
-	{
-		DALTETECVector3 pos, dir;
-		Road.EvaluateAt(null, trackPos, lateral, 7, out pos, out dir);
-		Player.rigidbody.position = pos;
-		Player.rigidbody.rotation = Quaternion.LookRotation(dir);
-		Player.rigidbody.velocity = (Vector3)dir * speed;
-	}
-
-	/// <summary>No police in play from now on.</summary>
-	static void NoPolice()
-	{
-		PoliceManager.Instance.enabled = false;
-		foreach (PoliceAI p in Cops) p.gameObject.SetActiveRecursively(false);
 	}
 
 	static PoliceAI[] Cops { get { return (PoliceAI[])Object.FindObjectsOfType(typeof(PoliceAI)); } }

@@ -1,6 +1,8 @@
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
+using DALTETEC.Math;
+using DALTETEC.Racing;
 using UnityEngine;
 using Xunit;
 
@@ -23,6 +25,28 @@ public abstract class Play : System.IDisposable
 	}
 
 	protected List<string> Screen() { return Host.Screen(); }
+
+	protected static Gameplay G { get { return Gameplay.Instance; } }
+	protected static GameObject Player { get { return G.playerRef; } }
+	protected static float Now { get { return TimeManager.Instance.MasterSource.TotalTime; } }
+	protected static float Energy { get { return Player.GetComponent<Health>().Energy; } }
+
+	/// <summary>Moves the player's car to a track position, in a lane, driving along the road at speed.</summary>
+	protected static void Teleport(float trackPos, float lateral, float speed)
+	{
+		DALTETECVector3 pos, dir;
+		RacingManager.Instance.track.EvaluateAt(null, trackPos, lateral, 7, out pos, out dir);
+		Player.rigidbody.position = pos;
+		Player.rigidbody.rotation = Quaternion.LookRotation(dir);
+		Player.rigidbody.velocity = (Vector3)dir * speed;
+	}
+
+	/// <summary>No police in play from now on, so nothing fills the capture meter or rams the player.</summary>
+	protected static void NoPolice()
+	{
+		PoliceManager.Instance.enabled = false;
+		foreach (PoliceAI p in (PoliceAI[])Object.FindObjectsOfType(typeof(PoliceAI))) p.gameObject.SetActiveRecursively(false);
+	}
 
 	/// <summary>Saved progress from an earlier run: "key type value" lines.</summary>
 	protected void Saved(params string[] lines)

@@ -7,25 +7,7 @@ using Xunit;
 /// <summary>The race: start, driving and HUD, pause, the four outcomes and the pages after them.</summary>
 public class RaceTests : Play
 {
-	static Gameplay G { get { return Gameplay.Instance; } }
-	static GameObject Player { get { return G.playerRef; } }
-	static float Now { get { return TimeManager.Instance.MasterSource.TotalTime; } }
 	static float Speed { get { return Player.GetComponent<VehiclePhysics>().Speed; } }
-
-	/// <summary>Puts the player's car on the road at a track position.</summary>
-	static void Teleport(float trackPos)
-	{
-		DALTETECVector3 pos, dir;
-		RacingManager.Instance.track.EvaluateAt(null, trackPos, 0.5f, 7, out pos, out dir);
-		Player.transform.position = pos;
-	}
-
-	/// <summary>No police in play, so nothing fills the capture meter or rams the player.</summary>
-	static void NoPolice()
-	{
-		PoliceManager.Instance.enabled = false;
-		foreach (PoliceAI p in (PoliceAI[])Object.FindObjectsOfType(typeof(PoliceAI))) p.gameObject.SetActiveRecursively(false);
-	}
 
 	float RectOf(string fragment, int index)
 	{
@@ -116,7 +98,7 @@ public class RaceTests : Play
 		StartMission(2);
 		NoPolice();
 		Do("wait 3.2");
-		if (outcome == "win") Teleport(G.FinishTrackPos + 5);
+		if (outcome == "win") Teleport(G.FinishTrackPos + 5, 0.5f, 30);
 		if (outcome == "destroyed") Player.GetComponent<Health>().ApplyDamage(1000);
 		if (outcome == "captured") G.IncrementCaptured(100, Now);
 		if (outcome == "timesup") G.startRaceTime -= 210;
@@ -135,7 +117,7 @@ public class RaceTests : Play
 		StartMission(2);
 		NoPolice();
 		Do("wait 3.2");
-		Teleport(G.FinishTrackPos + 5);
+		Teleport(G.FinishTrackPos + 5, 0.5f, 30);
 		G.IncrementCaptured(100, Now);
 		Player.GetComponent<Health>().ApplyDamage(1000);
 		Do("wait 0.1");
@@ -144,7 +126,7 @@ public class RaceTests : Play
 		StartMission(2);
 		NoPolice();
 		Do("wait 3.2");
-		Teleport(G.FinishTrackPos + 5);
+		Teleport(G.FinishTrackPos + 5, 0.5f, 30);
 		G.IncrementCaptured(100, Now);
 		Do("wait 0.1");
 		Assert.Equal(Gameplay.GameplayStatus.CAPTURED, G.Status);
@@ -209,11 +191,11 @@ public class RaceTests : Play
 		Do("wait 3.2", "wait 6");
 		Assert.True(Line("police: ").Split(',').Any(p => p.Contains("m") && System.Math.Abs(float.Parse(p.Split('+', '-')[1].Split('m')[0])) < 18), Line("police: "));
 		Assert.True(G.CapturedValue > 0);
-		float energy = Player.GetComponent<Health>().Energy;
+		float energy = Energy;
 		Do("press Up", "wait 1");
 		BlockAhead(PoliceManager.Instance.GetActiveCar().gameObject, 15);
 		Do("wait 1");
-		Assert.True(Player.GetComponent<Health>().Energy < energy);
+		Assert.True(Energy < energy);
 	}
 
 	[Fact]
@@ -227,10 +209,10 @@ public class RaceTests : Play
 		float here = Player.GetComponent<VehicleTrackData>().TrackPosition;
 		foreach (TrafficCar car in (TrafficCar[])Object.FindObjectsOfType(typeof(TrafficCar)))
 			if (Now - car.spawnTime > 3.1f) Assert.InRange(car.TrackPosition - here, -12f, 45f);
-		float energy = Player.GetComponent<Health>().Energy;
+		float energy = Energy;
 		BlockAhead(((TrafficCar[])Object.FindObjectsOfType(typeof(TrafficCar)))[0].gameObject, 15);
 		Do("wait 1");
-		Assert.True(Player.GetComponent<Health>().Energy < energy);
+		Assert.True(Energy < energy);
 	}
 
 	[Fact]
@@ -240,7 +222,7 @@ public class RaceTests : Play
 		NoPolice();
 		Do("wait 3.2");
 		G.Score = 1200;
-		Teleport(G.FinishTrackPos + 5);
+		Teleport(G.FinishTrackPos + 5, 0.5f, 30);
 		Do("wait 4.5");
 		Assert.True(On(3, "RewardPage"), Page);
 		RewardParameters r = RewardParameters.Instance;
@@ -278,7 +260,7 @@ public class RaceTests : Play
 		StartMission(5);
 		NoPolice();
 		Do("wait 3.2");
-		Teleport(G.FinishTrackPos + 5);
+		Teleport(G.FinishTrackPos + 5, 0.5f, 30);
 		Do("wait 4.5");
 		Click("{btn_sp_continue}");
 		Click("{btn_sp_continue}");
@@ -296,7 +278,7 @@ public class RaceTests : Play
 		NoPolice();
 		Assert.Contains("music_race", Line("music "));
 		Do("wait 3.2");
-		Teleport(G.FinishTrackPos + 5);
+		Teleport(G.FinishTrackPos + 5, 0.5f, 30);
 		Do("wait 1");
 		Assert.Contains("music_win", Line("music "));
 		Do("wait 3.5");

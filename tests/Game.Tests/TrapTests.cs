@@ -15,17 +15,8 @@ public class RampProbe : MonoBehaviour
 /// <summary>Traps, bonuses, ramps and the big truck in the missions.</summary>
 public class TrapTests : Play
 {
-	static Gameplay G { get { return Gameplay.Instance; } }
-	static GameObject Player { get { return G.playerRef; } }
 	static GameObject Truck { get { return G.bigBrotherRef; } }
-	static float Energy { get { return Player.GetComponent<Health>().Energy; } }
 	static float TrackPos(GameObject go) { return go.GetComponent<VehicleTrackData>().TrackPosition; }
-
-	static void NoPolice()
-	{
-		PoliceManager.Instance.enabled = false;
-		foreach (PoliceAI p in (PoliceAI[])Object.FindObjectsOfType(typeof(PoliceAI))) p.gameObject.SetActiveRecursively(false);
-	}
 
 	static TrapBehaviour Trap(TrapBehaviour.TrapType type)
 	{
