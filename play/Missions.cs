@@ -250,9 +250,9 @@ public static class Missions
 		engine.clip = Scenes.Clip("truck_engine", 4);
 		engine.loop = true;
 		Animation anim = truck.AddComponent<Animation>();
-		anim.AddClip(new AnimationClip("PlayerEnters", 2f), "PlayerEnters");
-		anim.AddClip(new AnimationClip("PlayerExits", 2f), "PlayerExits");
-		anim.AddClip(new AnimationClip("LeftRight", 1f), "LeftRight");
+		anim.AddClip(Engine.Clip("PlayerEnters", 2f), "PlayerEnters");
+		anim.AddClip(Engine.Clip("PlayerExits", 2f), "PlayerExits");
+		anim.AddClip(Engine.Clip("LeftRight", 1f), "LeftRight");
 		Child("car_cube_ref", truck.transform, new Vector3(0, 1.2f, -2), new Vector3(2, 1.2f, 4.5f), Mat("invisible"));
 		Child("smoke_sx", truck.transform, new Vector3(-1, 3.5f, 3), Vector3.one, null).AddComponent<ParticleSystem>();
 		Child("smoke_dx", truck.transform, new Vector3(1, 3.5f, 3), Vector3.one, null).AddComponent<ParticleSystem>();

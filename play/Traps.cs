@@ -152,7 +152,7 @@ public static class Traps
 		if (type != TrapBehaviour.TrapType.PoliceBlock)
 		{
 			Animation anim = trap.AddComponent<Animation>();
-			anim.AddClip(new AnimationClip("trap_activation", 2f), "trap_activation");
+			anim.AddClip(Engine.Clip("trap_activation", 2f), "trap_activation");
 			// The posts beside the road, which block until the trap goes off.
 			foreach (int side in new[] { -1, 1 })
 				Part(side < 0 ? "rb_box_l" : "rb_box_r", behaviourGo.transform, new Vector3(side * 8.8f, 3, 0), new Vector3(1, 6, 1.5f), m).AddComponent<BoxCollider>();

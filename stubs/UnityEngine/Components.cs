@@ -160,8 +160,8 @@ namespace UnityEngine
 	public class AnimationClip : Object
 	{
 		public float length { get; private set; }
-		/// <summary>A placeholder clip: no curves, only a name and a length in seconds.</summary>
-		public AnimationClip(string name, float length) { this.name = name; this.length = length; }
+		/// <summary>A placeholder clip: no curves, only a name and a length in seconds (made by Engine.Clip).</summary>
+		internal AnimationClip(string name, float length) { this.name = name; this.length = length; }
 	}
 
 	public class AnimationState

@@ -61,6 +61,9 @@ namespace UnityEngine
 			return go;
 		}
 
+		/// <summary>An animation clip asset: placeholder art, a name and a length in seconds.</summary>
+		public static AnimationClip Clip(string name, float length) { return new AnimationClip(name, length); }
+
 		/// <summary>Names a user layer (the project's tag manager settings).</summary>
 		public static void DefineLayer(int layer, string name) { LayerMask.names[name] = layer; }
 
