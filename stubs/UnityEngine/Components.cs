@@ -25,12 +25,10 @@ namespace UnityEngine
 			floats = new Dictionary<string, float>(source.floats);
 			colors = new Dictionary<string, Color>(source.colors);
 		}
-		public Color color { get { return GetColor("_Color"); } set { SetColor("_Color", value); } }
 		public void SetFloat(string propertyName, float value) { floats[propertyName] = value; }
 		public float GetFloat(string propertyName) { float v; return floats.TryGetValue(propertyName, out v) ? v : 0f; }
 		public void SetColor(string propertyName, Color value) { colors[propertyName] = value; }
 		public Color GetColor(string propertyName) { Color c; return colors.TryGetValue(propertyName, out c) ? c : Color.white; }
-		public bool HasProperty(string propertyName) { return floats.ContainsKey(propertyName) || colors.ContainsKey(propertyName); }
 	}
 
 	/// <summary>Every mesh is the unit cube under its transform, so bounds follow position and scale.</summary>
@@ -70,8 +68,6 @@ namespace UnityEngine
 	public class Camera : Behaviour
 	{
 		public float fieldOfView = 60f;
-		public float nearClipPlane = 0.3f;
-		public float farClipPlane = 1000f;
 		public float fov { get { return fieldOfView; } set { fieldOfView = value; } }
 		public float aspect { get { return (float)Screen.width / Screen.height; } }
 
@@ -88,7 +84,6 @@ namespace UnityEngine
 				return null;
 			}
 		}
-		public static Camera main { get { return mainCamera; } }
 
 		/// <summary>Perspective projection to pixels from the bottom left; z is the depth in front of the camera.</summary>
 		public Vector3 WorldToScreenPoint(Vector3 position)
@@ -140,7 +135,6 @@ namespace UnityEngine
 
 		public void Play() { playing = clip != null; time = 0f; }
 		public void Stop() { playing = false; time = 0f; }
-		public void Pause() { playing = false; }
 
 		internal void Advance(float dt)
 		{
@@ -191,7 +185,6 @@ namespace UnityEngine
 		public bool IsPlaying(string name) { AnimationState s = this[name]; return s != null && s.enabled; }
 
 		public bool Play() { return clip != null && Play(clip.name, PlayMode.StopSameLayer); }
-		public bool Play(string animation) { return Play(animation, PlayMode.StopSameLayer); }
 		public bool Play(string animation, PlayMode mode)
 		{
 			AnimationState s = this[animation];
@@ -221,7 +214,6 @@ namespace UnityEngine
 	public class ParticleSystem : Component
 	{
 		[NonSerialized] bool playing;
-		public bool playOnAwake;
 		public bool isPlaying { get { return playing; } }
 		public void Play() { playing = true; }
 		public void Stop() { playing = false; }

@@ -105,11 +105,6 @@ namespace UnityEngine
 			Input.EndFrame();
 		}
 
-		public static IEnumerable<GameObject> Roots
-		{
-			get { return objects.Where(g => !g.destroyed && g.transform.parent == null).ToArray(); }
-		}
-
 		// ---------------------------------------------------------------- registry
 
 		internal static IEnumerable<GameObject> SceneObjects()
@@ -409,7 +404,7 @@ namespace UnityEngine
 			{
 				foreach (FieldInfo f in t.GetFields(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly))
 				{
-					bool copy = engineType || t.Namespace == "UnityEngine" || f.IsPublic || f.IsDefined(typeof(SerializeField), false);
+					bool copy = engineType || t.Namespace == "UnityEngine" || f.IsPublic;
 					if (!copy || f.IsInitOnly || f.IsNotSerialized || f.Name == "awoken" || f.Name == "started") continue;
 					f.SetValue(dst, CopyValue(f.GetValue(src), map, engineType));
 				}

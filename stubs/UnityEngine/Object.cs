@@ -16,9 +16,6 @@ namespace UnityEngine
 		public AddComponentMenu(string menuName) { }
 	}
 
-	[AttributeUsage(AttributeTargets.Field)]
-	public sealed class SerializeField : Attribute { }
-
 	public class Object
 	{
 		static int nextId;
@@ -26,7 +23,6 @@ namespace UnityEngine
 		internal bool destroyed;
 		internal readonly int id = ++nextId;
 
-		public int GetInstanceID() { return id; }
 
 		public virtual string name { get { return _name; } set { _name = value; } }
 
@@ -45,7 +41,6 @@ namespace UnityEngine
 
 		public static void Destroy(Object obj) { Destroy(obj, 0f); }
 		public static void Destroy(Object obj, float t) { if (!ReferenceEquals(obj, null)) Engine.ScheduleDestroy(obj, t); }
-		public static void DestroyImmediate(Object obj) { Engine.DestroyNow(obj); }
 		public static void DontDestroyOnLoad(Object target)
 		{
 			GameObject go = target as GameObject ?? (target as Component).gameObject;
@@ -98,10 +93,6 @@ namespace UnityEngine
 			_transform = new Transform();
 			Attach(_transform);
 		}
-		public GameObject(string name, params Type[] components) : this(name)
-		{
-			foreach (Type t in components) AddComponent(t);
-		}
 
 		public GameObject gameObject { get { return this; } }
 		public Transform transform { get { return _transform; } }
@@ -150,7 +141,6 @@ namespace UnityEngine
 				if (!c.destroyed && type.IsInstanceOfType(c)) return c;
 			return null;
 		}
-		public Component GetComponent(string type) { return GetComponent(Engine.FindType(type)); }
 		public T[] GetComponents<T>() where T : Component
 		{
 			return components.Where(c => !c.destroyed).OfType<T>().ToArray();
@@ -209,10 +199,6 @@ namespace UnityEngine
 		{
 			return Engine.SceneObjects().Where(g => g.active && g.tag == tag).ToArray();
 		}
-		public static GameObject FindWithTag(string tag)
-		{
-			return FindGameObjectsWithTag(tag).FirstOrDefault();
-		}
 	}
 
 	public class Component : Object
@@ -220,7 +206,6 @@ namespace UnityEngine
 		public GameObject gameObject { get; internal set; }
 		public override string name { get { return gameObject.name; } set { gameObject.name = value; } }
 		public Transform transform { get { return gameObject.transform; } }
-		public string tag { get { return gameObject.tag; } set { gameObject.tag = value; } }
 		public Renderer renderer { get { return gameObject.renderer; } }
 		public Rigidbody rigidbody { get { return gameObject.rigidbody; } }
 		public Collider collider { get { return gameObject.collider; } }
@@ -231,10 +216,8 @@ namespace UnityEngine
 		public ParticleSystem particleSystem { get { return gameObject.particleSystem; } }
 
 		public T GetComponent<T>() where T : Component { return gameObject.GetComponent<T>(); }
-		public Component GetComponent(Type type) { return gameObject.GetComponent(type); }
 		public T GetComponentInChildren<T>() where T : Component { return gameObject.GetComponentInChildren<T>(); }
 		public T[] GetComponentsInChildren<T>() where T : Component { return gameObject.GetComponentsInChildren<T>(); }
-		public T[] GetComponents<T>() where T : Component { return gameObject.GetComponents<T>(); }
 
 		public void SendMessage(string methodName) { gameObject.SendMessage(methodName); }
 		public void SendMessage(string methodName, SendMessageOptions options) { gameObject.SendMessage(methodName, options); }
@@ -285,7 +268,6 @@ namespace UnityEngine
 		{
 			get { return parentT == null ? localScl : Vector3.Scale(parentT.lossyScale, localScl); }
 		}
-		public Vector3 eulerAngles { set { rotation = Quaternion.Euler(value); } }
 
 		public Vector3 forward { get { return rotation * Vector3.forward; } }
 		public Vector3 right { get { return rotation * Vector3.right; } }
@@ -306,7 +288,6 @@ namespace UnityEngine
 				localScl = new Vector3(s.x / ps.x, s.y / ps.y, s.z / ps.z);
 			}
 		}
-		public Transform root { get { return parentT == null ? this : parentT.root; } }
 		public int childCount { get { return children.Count; } }
 		public Transform GetChild(int index) { return children[index]; }
 		public IEnumerator GetEnumerator() { return children.ToArray().GetEnumerator(); }
@@ -343,15 +324,13 @@ namespace UnityEngine
 			Vector3 d = worldPosition - position;
 			if (d.sqrMagnitude > 1e-10f) rotation = Quaternion.LookRotation(d, worldUp);
 		}
-		public void LookAt(Transform target) { LookAt(target.position); }
 
 		public void Rotate(Vector3 eulerAngles, Space relativeTo)
 		{
-			Quaternion q = Quaternion.Euler(eulerAngles);
+			Quaternion q = Quaternion.Euler(eulerAngles.x, eulerAngles.y, eulerAngles.z);
 			if (relativeTo == Space.Self) localRotation = localRot * q;
 			else rotation = q * rotation;
 		}
-		public void Rotate(Vector3 eulerAngles) { Rotate(eulerAngles, Space.Self); }
 		public void Rotate(Vector3 axis, float angle, Space relativeTo)
 		{
 			if (relativeTo == Space.Self) localRotation = localRot * Quaternion.AngleAxis(angle, axis);
@@ -362,6 +341,5 @@ namespace UnityEngine
 		{
 			localRotation = localRot * Quaternion.AngleAxis(angle * Mathf.Rad2Deg, axis);
 		}
-		public void Translate(Vector3 d) { position = position + rotation * d; }
 	}
 }

@@ -119,7 +119,6 @@ namespace UnityEngine
 			{ "Default", 0 }, { "TransparentFX", 1 }, { "Ignore Raycast", 2 }, { "Water", 4 }
 		};
 		public static int NameToLayer(string layerName) { int l; return names.TryGetValue(layerName, out l) ? l : -1; }
-		public static string LayerToName(int layer) { return names.FirstOrDefault(kv => kv.Value == layer).Key ?? ""; }
 	}
 
 	public static class Physics
@@ -184,7 +183,7 @@ namespace UnityEngine
 		{
 			normal = Vector3.up; depth = Math.Min(a.ymax, b.ymax) - Math.Max(a.ymin, b.ymin);
 			if (depth + margin <= 0) return false;
-			if (a.c.y < b.c.y) normal = Vector3.down;
+			if (a.c.y < b.c.y) normal = -Vector3.up;
 			Vector3 d = a.c - b.c;
 			foreach (Vector3 n in new[] { a.ax, a.az, b.ax, b.az })
 			{

@@ -73,8 +73,6 @@ namespace UnityEngine
 		public static bool GetKey(KeyCode key) { return held.Contains(key); }
 		public static bool GetKeyDown(KeyCode key) { return down.Contains(key); }
 		public static bool GetKeyUp(KeyCode key) { return up.Contains(key); }
-		public static bool anyKey { get { return held.Count > 0; } }
-		public static bool GetMouseButton(int button) { return button == 0 && GetKey(KeyCode.Mouse0); }
 		public static bool GetMouseButtonDown(int button) { return button == 0 && GetKeyDown(KeyCode.Mouse0); }
 		public static bool GetMouseButtonUp(int button) { return button == 0 && GetKeyUp(KeyCode.Mouse0); }
 
@@ -85,7 +83,6 @@ namespace UnityEngine
 			if (axisName == "Vertical") return Axis(KeyCode.UpArrow, KeyCode.W) - Axis(KeyCode.DownArrow, KeyCode.S);
 			throw new ArgumentException("Input Axis " + axisName + " is not setup.");
 		}
-		public static float GetAxisRaw(string axisName) { return GetAxis(axisName); }
 		static float Axis(KeyCode a, KeyCode b) { return GetKey(a) || GetKey(b) ? 1f : 0f; }
 	}
 
@@ -102,20 +99,17 @@ namespace UnityEngine
 		public static int loadedLevel { get; internal set; }
 		public static string loadedLevelName { get; internal set; }
 		public static bool isLoadingLevel { get { return Engine.IsLoading; } }
-		public static int levelCount { get { return Engine.SceneCount; } }
 		public static bool CanStreamedLevelBeLoaded(string levelName) { return Engine.SceneIndex(levelName) >= 0; }
 		public static bool CanStreamedLevelBeLoaded(int levelIndex) { return levelIndex >= 0 && levelIndex < Engine.SceneCount; }
 		/// <summary>Everything is local: a level in the build is fully streamed.</summary>
 		public static float GetStreamProgressForLevel(int levelIndex) { return CanStreamedLevelBeLoaded(levelIndex) ? 1f : 0f; }
 		public static void LoadLevelAsync(string levelName) { Engine.RequestLoad(Engine.SceneIndex(levelName)); }
 		public static void LoadLevelAsync(int index) { Engine.RequestLoad(index); }
-		public static void LoadLevel(string levelName) { LoadLevelAsync(levelName); }
 	}
 
 	public static class Debug
 	{
 		public static void Log(object message) { Console.Error.WriteLine(message); }
-		public static void LogWarning(object message) { Console.Error.WriteLine("WARNING: " + message); }
 		public static void LogError(object message) { Engine.Error(message == null ? "null" : message.ToString()); }
 	}
 
@@ -146,16 +140,9 @@ namespace UnityEngine
 		}
 
 		public static void SetInt(string key, int value) { Data[key] = value; }
-		public static void SetFloat(string key, float value) { Data[key] = value; }
 		public static void SetString(string key, string value) { Data[key] = value; }
-		public static int GetInt(string key) { return GetInt(key, 0); }
 		public static int GetInt(string key, int defaultValue) { object v; return Data.TryGetValue(key, out v) && v is int ? (int)v : defaultValue; }
-		public static float GetFloat(string key, float defaultValue) { object v; return Data.TryGetValue(key, out v) && v is float ? (float)v : defaultValue; }
-		public static string GetString(string key) { return GetString(key, ""); }
 		public static string GetString(string key, string defaultValue) { object v; return Data.TryGetValue(key, out v) && v is string ? (string)v : defaultValue; }
-		public static bool HasKey(string key) { return Data.ContainsKey(key); }
-		public static void DeleteKey(string key) { Data.Remove(key); }
-		public static void DeleteAll() { Data.Clear(); }
 
 		public static void Save()
 		{
@@ -170,7 +157,6 @@ namespace UnityEngine
 		static System.Random rng = new System.Random(1);
 		/// <summary>Seeds the generator (Unity seeds from the clock; a fixed seed keeps runs repeatable).</summary>
 		public static int seed { set { rng = new System.Random(value); } }
-		public static float value { get { return (float)rng.NextDouble(); } }
 		public static float Range(float min, float max) { return min + (float)rng.NextDouble() * (max - min); }
 		/// <summary>max is excluded.</summary>
 		public static int Range(int min, int max) { return max <= min ? min : rng.Next(min, max); }
