@@ -131,9 +131,7 @@ namespace UnityEngine
 					{
 						string[] p = line.Split('\t');
 						if (p.Length != 3) continue;
-						if (p[1] == "int") data[p[0]] = int.Parse(p[2]);
-						else if (p[1] == "float") data[p[0]] = float.Parse(p[2], System.Globalization.CultureInfo.InvariantCulture);
-						else data[p[0]] = p[2];
+						data[p[0]] = p[1] == "int" ? (object)int.Parse(p[2]) : p[2];
 					}
 				return data;
 			}
@@ -147,8 +145,7 @@ namespace UnityEngine
 		public static void Save()
 		{
 			File.WriteAllLines(Engine.PrefsPath, Data.Select(kv => kv.Key + "\t" +
-				(kv.Value is int ? "int" : kv.Value is float ? "float" : "string") + "\t" +
-				Convert.ToString(kv.Value, System.Globalization.CultureInfo.InvariantCulture)));
+				(kv.Value is int ? "int" : "string") + "\t" + kv.Value));
 		}
 	}
 
