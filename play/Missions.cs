@@ -47,13 +47,6 @@ public static class Missions
 	static Material Mat(string name) { return Scenes.Mat(name); }
 	static GameObject Obj(string name, Transform parent) { return Scenes.Obj(name, parent, Vector3.zero); }
 
-	static GameObject Child(string name, Transform parent, Vector3 local, Vector3 size, Material m)
-	{
-		GameObject go = Scenes.Cube(name, parent, Vector3.zero, size, m);
-		go.transform.localPosition = local;
-		return go;
-	}
-
 	static T Body<T>(GameObject go, float mass, Vector3 size, int layer) where T : VehicleBody
 	{
 		go.layer = layer;
@@ -68,15 +61,6 @@ public static class Missions
 		go.AddComponent<VehicleAIBase>();
 		go.AddComponent<VehicleAISensor>();
 		return go.AddComponent<T>();
-	}
-
-	static GameObject Place(GameObject go, Track track, float trackPos, float trasversal)
-	{
-		DALTETECVector3 pos, dir;
-		track.EvaluateAt(null, trackPos, trasversal, 7, out pos, out dir);
-		go.transform.position = pos;
-		go.transform.rotation = Quaternion.LookRotation(dir);
-		return go;
 	}
 
 	// ------------------------------------------------------------------ prefabs
@@ -102,10 +86,10 @@ public static class Missions
 		sounds.sirenClip = Scenes.Clip("siren", 3);
 		sounds.gunClip = Scenes.Clip("gun_shot", 0.3f);
 		Material police = Mat("police");
-		Child("f_wheels", go.transform, new Vector3(0, 0.35f, 1.4f), new Vector3(2, 0.7f, 0.7f), Mat("tyre"));
-		Child("r_wheels", go.transform, new Vector3(0, 0.35f, -1.4f), new Vector3(2, 0.7f, 0.7f), Mat("tyre"));
-		Child("shadow", go.transform, new Vector3(0, 0.01f, 0), new Vector3(2.4f, 0.01f, 5), Mat("shadow"));
-		GameObject chassis = Child(shooter ? "police_chassis_3" : "police_chassis", go.transform, new Vector3(0, 0.6f, 0), new Vector3(2, 1.2f, 4.5f), police);
+		Scenes.Part("f_wheels", go.transform, new Vector3(0, 0.35f, 1.4f), new Vector3(2, 0.7f, 0.7f), Mat("tyre"));
+		Scenes.Part("r_wheels", go.transform, new Vector3(0, 0.35f, -1.4f), new Vector3(2, 0.7f, 0.7f), Mat("tyre"));
+		Scenes.Part("shadow", go.transform, new Vector3(0, 0.01f, 0), new Vector3(2.4f, 0.01f, 5), Mat("shadow"));
+		GameObject chassis = Scenes.Part(shooter ? "police_chassis_3" : "police_chassis", go.transform, new Vector3(0, 0.6f, 0), new Vector3(2, 1.2f, 4.5f), police);
 		Obj("red_fx", chassis.transform).AddComponent<Light>().color = Color.red;
 		Obj("blu_fx", chassis.transform).AddComponent<Light>().color = Color.blue;
 		PoliceAI ai = go.AddComponent<PoliceAI>();
@@ -115,10 +99,10 @@ public static class Missions
 		if (shooter)
 		{
 			go.AddComponent<ShooterFake>();
-			Muzzle muzzle = Child("fx_muzzle", chassis.transform, new Vector3(-1.1f, 0.3f, 0), Vector3.one, Mat("muzzle_flash")).AddComponent<Muzzle>();
+			Muzzle muzzle = Scenes.Part("fx_muzzle", chassis.transform, new Vector3(-1.1f, 0.3f, 0), Vector3.one, Mat("muzzle_flash")).AddComponent<Muzzle>();
 			muzzle.ScaleFactor = 1.5f;
 			muzzle.TimeLength = 0.2f;
-			Child("glass", chassis.transform, new Vector3(-0.95f, 0.35f, 0), new Vector3(0.05f, 0.4f, 1.2f), Mat("glass"));
+			Scenes.Part("glass", chassis.transform, new Vector3(-0.95f, 0.35f, 0), new Vector3(0.05f, 0.4f, 1.2f), Mat("glass"));
 		}
 		Engine.Asset(go);
 		return ai;
@@ -133,19 +117,19 @@ public static class Missions
 		go.AddComponent<Health>();
 		go.AddComponent<VehicleRestore>();
 		GameObject gfx = Obj("TrafficCar_gfx", go.transform);
-		Child(name + "_wheel_f", gfx.transform, new Vector3(0, 0.35f, size.z * 0.35f), new Vector3(2, 0.7f, 0.7f), Mat("tyre"));
-		Child("wheel_b_1", gfx.transform, new Vector3(0, 0.35f, -size.z * 0.35f), new Vector3(2, 0.7f, 0.7f), Mat("tyre"));
-		Child("shadow", gfx.transform, new Vector3(0, 0.01f, 0), new Vector3(size.x + 0.4f, 0.01f, size.z + 0.5f), Mat("shadow"));
-		GameObject chassis = Child(name + "_chassis", gfx.transform, new Vector3(0, size.y * 0.5f, 0), size, Mat(name));
+		Scenes.Part(name + "_wheel_f", gfx.transform, new Vector3(0, 0.35f, size.z * 0.35f), new Vector3(2, 0.7f, 0.7f), Mat("tyre"));
+		Scenes.Part("wheel_b_1", gfx.transform, new Vector3(0, 0.35f, -size.z * 0.35f), new Vector3(2, 0.7f, 0.7f), Mat("tyre"));
+		Scenes.Part("shadow", gfx.transform, new Vector3(0, 0.01f, 0), new Vector3(size.x + 0.4f, 0.01f, size.z + 0.5f), Mat("shadow"));
+		GameObject chassis = Scenes.Part(name + "_chassis", gfx.transform, new Vector3(0, size.y * 0.5f, 0), size, Mat(name));
 		if (tank)
 		{
-			Child("truck_tank", chassis.transform, new Vector3(0, 0.2f, -0.15f), new Vector3(0.9f, 0.7f, 0.6f), Mat("tank"));
-			GameObject trigger = Child("tank_trigger", go.transform, new Vector3(0, 1.5f, -1.5f), new Vector3(3, 3.2f, 7.5f), Mat("invisible"));
+			Scenes.Part("truck_tank", chassis.transform, new Vector3(0, 0.2f, -0.15f), new Vector3(0.9f, 0.7f, 0.6f), Mat("tank"));
+			GameObject trigger = Scenes.Part("tank_trigger", go.transform, new Vector3(0, 1.5f, -1.5f), new Vector3(3, 3.2f, 7.5f), Mat("invisible"));
 			trigger.layer = LayerMask.NameToLayer("Ignore Raycast");
 			trigger.AddComponent<BoxCollider>().isTrigger = true;
 			trigger.AddComponent<TrafficTruckTrigger>();
 		}
-		if (cone) Child("trap_cone", go.transform, new Vector3(-3, 0.5f, 1), new Vector3(0.6f, 1, 0.6f), Mat("cone"));
+		if (cone) Scenes.Part("trap_cone", go.transform, new Vector3(-3, 0.5f, 1), new Vector3(0.6f, 1, 0.6f), Mat("cone"));
 		TrafficCar car = go.AddComponent<TrafficCar>();
 		car.explSource = expl;
 		Engine.Asset(go);
@@ -168,6 +152,7 @@ public static class Missions
 		Track track = trackGo.AddComponent<Track>();
 		Obj("branch_main", trackGo.transform).AddComponent<BranchNode>().layout = Layouts[level - 1];
 		track.Build();
+		MissionScene scene = new MissionScene { level = level, root = r, track = track };
 
 		GameObject ground = Obj("Ground", r);
 		ground.transform.position = new Vector3(0, -0.5f, 0);
@@ -182,13 +167,13 @@ public static class Missions
 			for (int i = 0; i < pieces; i++)
 				for (int side = -1; side <= 1; side += 2)
 				{
-					GameObject wall = Place(Obj("Wall", r), track, at + (i + 0.5f) * length / pieces, side * 1.3f);
+					GameObject wall = scene.Place(Obj("Wall", r), at + (i + 0.5f) * length / pieces, side * 1.3f);
 					wall.AddComponent<BoxCollider>().size = new Vector3(1f, 1.5f, length / pieces + 0.5f);
 				}
 			at += length;
 		}
 
-		Place(Obj("Finish", r), track, track.Length - FinishBeforeEnd, 0).AddComponent<VehicleTrackData>();
+		scene.Place(Obj("Finish", r), track.Length - FinishBeforeEnd, 0).AddComponent<VehicleTrackData>();
 
 		GameObject expl = Effect("explosion", 2), sparkles = Effect("dead_sparkles", 1);
 
@@ -212,7 +197,7 @@ public static class Missions
 		rb.AddComponent<VehicleRestore>();
 		rb.AddComponent<VehicleRespawner>();
 		rb.AddComponent<VehicleSounds>().engineClip = Scenes.Clip("engine", 2);
-		Place(rb, track, PlayerStart, 0.5f);
+		scene.Place(rb, PlayerStart, 0.5f);
 		GameObject gfx = Scenes.Cube("veh_chassis", player.transform, rb.transform.position, new Vector3(2, 1.2f, 4.5f), null);
 		WheelGraphics wheels = gfx.AddComponent<WheelGraphics>();
 		wheels.body = rb.rigidbody;
@@ -253,10 +238,10 @@ public static class Missions
 		anim.AddClip(Engine.Clip("PlayerEnters", 2f), "PlayerEnters");
 		anim.AddClip(Engine.Clip("PlayerExits", 2f), "PlayerExits");
 		anim.AddClip(Engine.Clip("LeftRight", 1f), "LeftRight");
-		Child("car_cube_ref", truck.transform, new Vector3(0, 1.2f, -2), new Vector3(2, 1.2f, 4.5f), Mat("invisible"));
-		Child("smoke_sx", truck.transform, new Vector3(-1, 3.5f, 3), Vector3.one, null).AddComponent<ParticleSystem>();
-		Child("smoke_dx", truck.transform, new Vector3(1, 3.5f, 3), Vector3.one, null).AddComponent<ParticleSystem>();
-		bb.wheels = new[] { Child("truck_wheels", truck.transform, new Vector3(0, 0.55f, 0), new Vector3(3, 1.1f, 1.1f), Mat("tyre")).transform };
+		Scenes.Part("car_cube_ref", truck.transform, new Vector3(0, 1.2f, -2), new Vector3(2, 1.2f, 4.5f), Mat("invisible"));
+		Scenes.Part("smoke_sx", truck.transform, new Vector3(-1, 3.5f, 3), Vector3.one, null).AddComponent<ParticleSystem>();
+		Scenes.Part("smoke_dx", truck.transform, new Vector3(1, 3.5f, 3), Vector3.one, null).AddComponent<ParticleSystem>();
+		bb.wheels = new[] { Scenes.Part("truck_wheels", truck.transform, new Vector3(0, 0.55f, 0), new Vector3(3, 1.1f, 1.1f), Mat("tyre")).transform };
 
 		Gameplay gameplay = Obj("gameplay", r).AddComponent<Gameplay>();
 		gameplay.playerRef = rb;
@@ -282,11 +267,13 @@ public static class Missions
 
 		Obj("red_and_blue_lights", r).AddComponent<RedAndBlueLights>();
 
-		MissionScene scene = new MissionScene
-		{
-			level = level, root = r, track = track, player = rb, camera = cam, truck = truck, explosion = expl,
-			sparkles = sparkles, physics = physics, gameplay = gameplay
-		};
+		scene.player = rb;
+		scene.camera = cam;
+		scene.truck = truck;
+		scene.explosion = expl;
+		scene.sparkles = sparkles;
+		scene.physics = physics;
+		scene.gameplay = gameplay;
 		Opponents.Build(scene);
 		Traps.Build(scene);
 	}

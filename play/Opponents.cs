@@ -17,9 +17,7 @@ public static class Opponents
 
 	static GameObject Child(string name, Transform parent, Vector3 local, Vector3 size, string material)
 	{
-		GameObject go = Scenes.Cube(name, parent, Vector3.zero, size, Scenes.Mat(material));
-		go.transform.localPosition = local;
-		return go;
+		return Scenes.Part(name, parent, local, size, Scenes.Mat(material));
 	}
 
 	static GameObject Missile(GameObject explosion)

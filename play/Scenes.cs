@@ -68,6 +68,15 @@ public static class Scenes
 		return go;
 	}
 
+	/// <summary>A placeholder mesh as a part of its parent, at a local position, turned with it.</summary>
+	public static GameObject Part(string name, Transform parent, Vector3 local, Vector3 size, Material material)
+	{
+		GameObject go = Cube(name, parent, Vector3.zero, size, material);
+		go.transform.localPosition = local;
+		go.transform.localRotation = Quaternion.identity;
+		return go;
+	}
+
 	public static Material Mat(string name) { return new Material(Shader.Find(name)); }
 
 	/// <summary>A silent clip of the given length.</summary>

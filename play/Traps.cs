@@ -39,14 +39,6 @@ public static class Traps
 		return go;
 	}
 
-	static GameObject Part(string name, Transform parent, Vector3 local, Vector3 size, Material m)
-	{
-		GameObject go = Scenes.Cube(name, parent, Vector3.zero, size, m);
-		go.transform.localPosition = local;
-		go.transform.localRotation = Quaternion.identity;
-		return go;
-	}
-
 	static GameObject Point(string name, Transform parent, Vector3 local)
 	{
 		GameObject go = Obj(name, parent);
@@ -114,33 +106,33 @@ public static class Traps
 		{
 			case TrapBehaviour.TrapType.Gate:
 				// Four toll gates across the road, 7 m apart; one is left open (the cone marks it).
-				for (int i = 1; i <= 4; i++) Part("crash_gate" + i, trap.transform, new Vector3(-17.5f + i * 7f, 1.5f, 0), new Vector3(6.5f, 3, 0.4f), m);
-				Part("gate_roof", trap.transform, new Vector3(0, 5.5f, 0), new Vector3(30, 0.6f, 5), m);
+				for (int i = 1; i <= 4; i++) Scenes.Part("crash_gate" + i, trap.transform, new Vector3(-17.5f + i * 7f, 1.5f, 0), new Vector3(6.5f, 3, 0.4f), m);
+				Scenes.Part("gate_roof", trap.transform, new Vector3(0, 5.5f, 0), new Vector3(30, 0.6f, 5), m);
 				break;
 			case TrapBehaviour.TrapType.Sign:
-				Part("sign_board", trap.transform, new Vector3(0, 6, 0), new Vector3(16, 3.5f, 0.3f), m);
+				Scenes.Part("sign_board", trap.transform, new Vector3(0, 6, 0), new Vector3(16, 3.5f, 0.3f), m);
 				break;
 			case TrapBehaviour.TrapType.Overpass:
-				Part("overpass_deck", trap.transform, new Vector3(0, 6.5f, 0), new Vector3(26, 1.2f, 10), m);
+				Scenes.Part("overpass_deck", trap.transform, new Vector3(0, 6.5f, 0), new Vector3(26, 1.2f, 10), m);
 				break;
 			case TrapBehaviour.TrapType.Truck:
 				// A lorry beside the road that jackknifes across it.
-				Part("lorry_cab", trap.transform, new Vector3(11, 1.6f, 8), new Vector3(2.6f, 3.2f, 3), m);
-				Part("lorry_trailer", trap.transform, new Vector3(11, 1.8f, -2), new Vector3(2.6f, 3.6f, 13), m);
+				Scenes.Part("lorry_cab", trap.transform, new Vector3(11, 1.6f, 8), new Vector3(2.6f, 3.2f, 3), m);
+				Scenes.Part("lorry_trailer", trap.transform, new Vector3(11, 1.8f, -2), new Vector3(2.6f, 3.6f, 13), m);
 				break;
 			case TrapBehaviour.TrapType.Final:
-				Part("final_gantry", trap.transform, new Vector3(0, 7.5f, 0), new Vector3(20, 1, 1), m);
+				Scenes.Part("final_gantry", trap.transform, new Vector3(0, 7.5f, 0), new Vector3(20, 1, 1), m);
 				// The city signs: TrapBehaviour keeps only the mission's own.
 				GameObject signs = Obj("signs_city", trap.transform);
 				signs.transform.localPosition = new Vector3(0, 5.5f, 0);
-				foreach (string city in Cities) Part(city + "_sign", signs.transform, Vector3.zero, new Vector3(12, 3, 0.3f), Scenes.Mat("sign_" + city));
+				foreach (string city in Cities) Scenes.Part(city + "_sign", signs.transform, Vector3.zero, new Vector3(12, 3, 0.3f), Scenes.Mat("sign_" + city));
 				break;
 			case TrapBehaviour.TrapType.PoliceBlock:
 				// A row of police cars across the lanes; they are thrown up when the trap goes off.
 				int i2 = 1;
 				foreach (float x in new[] { -6f, -2f, 2f, 6f })
 				{
-					GameObject car = Part("police_chassis_" + i2++, trap.transform, new Vector3(x, 0.6f, 0), new Vector3(2, 1.2f, 4.5f), Scenes.Mat("police"));
+					GameObject car = Scenes.Part("police_chassis_" + i2++, trap.transform, new Vector3(x, 0.6f, 0), new Vector3(2, 1.2f, 4.5f), Scenes.Mat("police"));
 					car.layer = LayerMask.NameToLayer("Police");
 					car.AddComponent<BoxCollider>();
 					Rigidbody rb = car.AddComponent<Rigidbody>();
@@ -155,7 +147,7 @@ public static class Traps
 			anim.AddClip(Engine.Clip("trap_activation", 2f), "trap_activation");
 			// The posts beside the road, which block until the trap goes off.
 			foreach (int side in new[] { -1, 1 })
-				Part(side < 0 ? "rb_box_l" : "rb_box_r", behaviourGo.transform, new Vector3(side * 8.8f, 3, 0), new Vector3(1, 6, 1.5f), m).AddComponent<BoxCollider>();
+				Scenes.Part(side < 0 ? "rb_box_l" : "rb_box_r", behaviourGo.transform, new Vector3(side * 8.8f, 3, 0), new Vector3(1, 6, 1.5f), m).AddComponent<BoxCollider>();
 		}
 
 		TrapBehaviour behaviour = behaviourGo.AddComponent<TrapBehaviour>();
@@ -165,12 +157,12 @@ public static class Traps
 		foreach (float x in new[] { -5f, 5f })
 			behaviour.trapExplosionList.Add(Point("expl_point", behaviourGo.transform, new Vector3(x, 2, 0)));
 
-		Part("trap_cone", g, new Vector3(0, 0.5f, type == TrapBehaviour.TrapType.PoliceBlock ? -8 : 0), new Vector3(0.6f, 1, 0.6f), game.coneMaterial);
+		Scenes.Part("trap_cone", g, new Vector3(0, 0.5f, type == TrapBehaviour.TrapType.PoliceBlock ? -8 : 0), new Vector3(0.6f, 1, 0.6f), game.coneMaterial);
 		Obj("trap_particles", g).AddComponent<ParticleSystem>();
 
 		// The trigger across the road where the zone starts (or well before a police block), drawn with the scrolling arrows.
 		float ahead = type == TrapBehaviour.TrapType.PoliceBlock ? BlockTriggerAhead : ZoneLength * 0.5f;
-		GameObject triggerGo = Part("trap_trigger", g, new Vector3(0, 1.5f, -ahead), new Vector3(20, 3, 2), game.arrowsMaterial);
+		GameObject triggerGo = Scenes.Part("trap_trigger", g, new Vector3(0, 1.5f, -ahead), new Vector3(20, 3, 2), game.arrowsMaterial);
 		Trigger(triggerGo, Vector3.zero, Vector3.one);
 		TrapTrigger trigger = triggerGo.AddComponent<TrapTrigger>();
 		trigger.trapGo = behaviourGo;
@@ -199,7 +191,7 @@ public static class Traps
 		Rigidbody rb = go.AddComponent<Rigidbody>();
 		rb.isKinematic = true;
 		rb.useGravity = false;
-		GameObject bon = Part("bon_" + name, go.transform, new Vector3(0, 1, 0), Vector3.one, Scenes.Mat("bonus_" + name));
+		GameObject bon = Scenes.Part("bon_" + name, go.transform, new Vector3(0, 1, 0), Vector3.one, Scenes.Mat("bonus_" + name));
 		Trigger(bon, Vector3.zero, new Vector3(3, 2, 3));
 		go.AddComponent<Bonus>().bonusType = type;
 	}
@@ -210,7 +202,7 @@ public static class Traps
 		ramp.tag = "Ramps";
 		ramp.layer = LayerMask.NameToLayer("Ramp");
 		// The ramp's own collider comes first: it is the one the big truck switches off.
-		GameObject body = Part("ramp_body", ramp.transform, new Vector3(0, 0.125f, 0), new Vector3(4, 0.25f, 6), Scenes.Mat("ramp"));
+		GameObject body = Scenes.Part("ramp_body", ramp.transform, new Vector3(0, 0.125f, 0), new Vector3(4, 0.25f, 6), Scenes.Mat("ramp"));
 		body.layer = ramp.layer;
 		body.AddComponent<BoxCollider>();
 		GameObject trigger = Obj("ramp_trigger", ramp.transform);
