@@ -32,11 +32,17 @@ public class SoundsManager
 		}
 	}
 
-	/// <summary>Off: no sound effect starts.</summary>
+	/// <summary>Off: every effect played so far stops and no sound effect starts.</summary>
 	public bool SoundsActive
 	{
 		get { return soundsActive; }
-		set { soundsActive = value; }
+		set
+		{
+			soundsActive = value;
+			if (value) return;
+			played.RemoveAll(s => s == null);
+			foreach (AudioSource s in played) s.Stop();
+		}
 	}
 
 	public void PlaySource(AudioSource source) { PlaySource(source, false); }

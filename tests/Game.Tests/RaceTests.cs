@@ -69,6 +69,9 @@ public class RaceTests : Play
 		Click("{ingame_pop_musicon}");
 		Assert.False(SoundsManager.Instance.MusicActive);
 		Assert.True(Shows("{ingame_pop_musicoff}") && !Shows("{ingame_pop_musicon}"));
+		Assert.Contains("engine", Line("music "));
+		Click("{ingame_pop_soundon}");
+		Assert.DoesNotContain("engine", Line("music "));
 		Click("{ingame_pop_help}");
 		Assert.True(Shows("popups main_holder: popup_help") && Shows("{help_drive}"));
 		Click("{btn_back}");
