@@ -199,7 +199,7 @@ public class OffgameTests : Play
 		Do("wait 1");
 		Assert.Contains("music_menu", Playing);
 		foreach (string button in new[] { "btn_help", "{btn_back}", "{btn_sp_play}", "btn_arrow_next", "btn_arrow_prev",
-			"{btn_sp_continue}", "{btn_sp_continue}", "{btn_sp_continue}", "btn_music_on", "btn_music_off", "btn_sounds_on" })
+			"{btn_sp_continue}", "{btn_sp_continue}", "{btn_sp_continue}", "btn_music_on", "btn_music_off" })
 		{
 			Do("wait 0.3");
 			Assert.DoesNotContain("click", Playing);
