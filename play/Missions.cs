@@ -262,8 +262,8 @@ public static class Missions
 		traffic.playerTrackData = rb.GetComponent<VehicleTrackData>();
 		TrafficCar sedan = Traffic("sedan", expl, false, false), van = Traffic("van", expl, false, false);
 		TrafficCar coneCar = Traffic("cone_car", expl, false, true), tanker = Traffic("tanker", expl, true, false);
-		// A car is taken from the front of the pool, and few are in play at once: the tank truck comes third.
-		traffic.carPrefabs = new[] { sedan, van, tanker, coneCar, sedan, van, sedan, van, sedan, van };
+		// The pool takes these in turn and a car is taken from its front, so the tank truck comes third.
+		traffic.carPrefabs = new[] { sedan, van, tanker, coneCar };
 
 		Obj("red_and_blue_lights", r).AddComponent<RedAndBlueLights>();
 

@@ -392,10 +392,12 @@ public class BigBrotherController : MonoBehaviour {
 		animation.Stop();
 
 		// Lowers every ramp 0.22, tilts it 9 degrees and removes its collider; ResetRamps does the
-		// reverse.
+		// reverse. Ramps that ResetRamps left lowered keep their pose.
 		foreach (var ramp in rampsList)
 		{
 			BoxCollider _collider = ramp.GetComponentInChildren<BoxCollider>();
+			if (!_collider.enabled)
+				continue;
 			_collider.enabled = false;
 			ramp.transform.RotateAroundLocal(Vector3.right, 9.0f);
 			ramp.transform.position = ramp.transform.position + Vector3.up * 0.22f;

@@ -256,6 +256,7 @@ public class Gameplay : MonoBehaviour
 		_hurryHupShowed = false;
 		diedtimer = -1;
 		_rewardTimer = -1;
+		_endFade = false;
 	}
 	
 	/// <summary>

@@ -103,7 +103,8 @@ public class HelicopterSpawnController : MonoBehaviour
         if(spawnSetupDataIdx < spawnSetupData.Length && spawnSetupData[spawnSetupDataIdx].trackposPerc < trackPerc)
         {
             SpawnHelicopter(spawnSetupData[spawnSetupDataIdx]);
-            spawnSetupDataIdx += 1;
+            if( helicopter.Activate )
+                spawnSetupDataIdx += 1;
         }
     }
 

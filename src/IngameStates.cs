@@ -627,6 +627,7 @@ public class IngameStates {
 		// Clearing the cached positions to -1 forces every bar to redraw on the next race.
 		initialized = false;
 		energyBarX = -1;
+		capturedBarX = -1;
 		playerCheckY = -1;
 		boostBgX = -1;
 		bgX = -1;

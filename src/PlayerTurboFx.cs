@@ -65,6 +65,9 @@ public class PlayerTurboFx : MonoBehaviour
 
         if (fxTime >= 1.0f)
         {
+            // The copy made by renderer.material below is released before the material returns.
+            if (renderer.sharedMaterial != prevMaterial)
+                Destroy(renderer.sharedMaterial);
             renderer.sharedMaterial = prevMaterial;
 
             fxStartTime = -1.0f;

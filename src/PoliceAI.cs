@@ -703,7 +703,7 @@ public class PoliceAI : MonoBehaviour
 						{
 							speronateTimer = totalTime;
 						}
-						else if((totalTime - speronateTimer) < 1.0f)
+						if((totalTime - speronateTimer) < 1.0f)
 						{
 							pushPlayer = false;
 						}

@@ -100,7 +100,7 @@ public class TrafficCar : MonoBehaviour {
 				wheelsBackRadius = child.renderer.bounds.size.y * 0.5f;
 			} else if (child.name.Contains("wheel_m") ){
 				wheelsMiddle.Add(child);
-				wheelsBackRadius = child.renderer.bounds.size.y * 0.5f;
+				wheelsMiddleRadius = child.renderer.bounds.size.y * 0.5f;
 			} else if (child.name.Contains("shadow")){
 				shadow = child.gameObject;
 			} else if (child.name.Contains("chassis")){
@@ -351,7 +351,7 @@ public class TrafficCar : MonoBehaviour {
 		}
 		
 		foreach ( Transform child in wheelsMiddle ) {
-			Quaternion backWheelsRot = Quaternion.AngleAxis(controller.CurrentSpeed*deltaTime*DALTETECMath.ToDegrees/wheelsBackRadius, Vector3.right);
+			Quaternion backWheelsRot = Quaternion.AngleAxis(controller.CurrentSpeed*deltaTime*DALTETECMath.ToDegrees/wheelsMiddleRadius, Vector3.right);
 			child.localRotation *= backWheelsRot;
 		}
 		
@@ -420,6 +420,7 @@ public class TrafficCar : MonoBehaviour {
 		} else if ( null != carInFront ) {
 			
 			float relCruiseSpeed = (cruiseSpeedKmh - carInFront.cruiseSpeedKmh);
+			distanceFront = (carInFront.TrackPosition - TrackPosition)*direction;
 			relVel = (controller.CurrentSpeed - carInFront.controller.CurrentSpeed);
 			// Time until the gap to the car in front closes at the current closing speed; 1000
 			// stands in for "never" when the two speeds are within Epsilon, so a near-zero divisor
@@ -445,6 +446,8 @@ public class TrafficCar : MonoBehaviour {
 		} else if ( null != carInBack ) {
 			float relCruiseSpeed = (cruiseSpeedKmh - carInBack.cruiseSpeedKmh);
 			float relVelBack = (controller.CurrentSpeed - carInBack.controller.CurrentSpeed);
+			// Negative behind, so a faster car there gives a positive time until it reaches us.
+			distanceFront = (carInBack.TrackPosition - TrackPosition)*direction;
 			float timeForAdjustPosBack = (DALTETECMath.Abs(relVelBack)>DALTETECMath.Epsilon)? distanceFront / relVelBack : 1000f;
 			if ( relCruiseSpeed < 0 ) {
 				int lowSpeedLane = GetLowSpeedLane(currentLane);

@@ -66,8 +66,8 @@ public class TrafficManager : MonoBehaviour
         findTrackBranch.startLength = trackPos;
         int branchIndex = trafficBranches.BinarySearch(findTrackBranch);
         // A negative result is the bitwise complement of the insertion index; ~ turns it back into
-        // that index.
-        branchIndex = branchIndex >= 0 ? branchIndex : ~branchIndex;
+        // that index. An exact match counts as the insertion index after it.
+        branchIndex = branchIndex >= 0 ? branchIndex + 1 : ~branchIndex;
         // Steps back one so the branch starting at or before trackPos is chosen. The clamp keeps
         // the index inside the list at both ends.
         branchIndex = Mathf.Clamp(branchIndex - 1, 0, trafficBranches.Count - 1);
@@ -152,10 +152,10 @@ public class TrafficManager : MonoBehaviour
     // Use this for initialization
     void Start()
     {
-        // The pool holds exactly one instance per prefab.
+        // The pool holds carsCount cars, taking the prefabs in turn.
         int trafficCarCount = carPrefabs.Length;
         Asserts.Assert(trafficCarCount > 0);
-        for (int i = 0; i < trafficCarCount; ++i)
+        for (int i = 0; i < carsCount; ++i)
         {
             GameObject carGO = carPrefabs[i % trafficCarCount].gameObject;
             GameObject trafficCarRoot = Instantiate(carGO) as GameObject;

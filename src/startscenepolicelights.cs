@@ -98,6 +98,8 @@ public class StartScenePoliceLights : MonoBehaviour
 			{
 				SetLigths(StartScenePoliceLights.LightStatus.NONE);
 				lightTimer = -1.0f;
+				InterfaceController.Instance.IngameStates.SetRedOverlaysAlpha(0f);
+				InterfaceController.Instance.IngameStates.SetBlueOverlaysAlpha(0f);
 			}
 		}
 		

@@ -200,6 +200,11 @@ public class OpponentTests : Play
 		Do("wait 3.2");
 		NoPolice();
 		Player.GetComponent<Health>().Enabled = false;
+		// Too near the start to come from behind: the pass waits for a later frame.
+		HelicopterSpawnController.Instance.spawnSetupData[0].trackposPerc = 0;
+		Teleport(2, 0.25f, 0);
+		Do("wait 0.1");
+		Assert.Equal("helicopter: none", Line("helicopter: "));
 		// The long straight before the last bends.
 		Teleport(3400, 0.25f, 40);
 		Do("wait 0.1");
@@ -292,6 +297,34 @@ public class OpponentTests : Play
 		TrafficCar beyond = Wait(() => ((TrafficCar[])Object.FindObjectsOfType(typeof(TrafficCar))).FirstOrDefault(t => t.TrackPosition > Road.Length), 7);
 		Assert.NotNull(beyond);
 		Assert.InRange(beyond.TrackPosition - Road.Length, 0, 30);
+	}
+
+	[Fact]
+	public void TrafficOvertakesACarAheadOnlyWithTimeToAndMovesAsideOnlyForACarAboutToCatchUp()
+	{
+		StartMission(1);
+		Do("wait 3.2");
+		NoPolice();
+		TrafficManager.Instance.enabled = false;
+		TrafficCar[] cars = LevelRoot.Instance.Root.gameObject.GetComponentsInChildren<TrafficCar>(true);
+		foreach (TrafficCar t in cars) t.gameObject.SetActiveRecursively(false);
+		// Lanes 2 and 3 run with the road; 3 overtakes through 2, 2 moves aside into 3. Each pair is far from the others.
+		System.Action<TrafficCar, float, int, float> drive = (car, metres, lane, kmh) =>
+		{
+			car.cruiseSpeedKmhMin = car.cruiseSpeedKmhMax = kmh;
+			car.gameObject.SetActiveRecursively(true);
+			car.SendMessage("Spawn", new TrafficCar.SpawnData { trackPos = Player.GetComponent<VehicleTrackData>().TrackPosition + metres, roadLane = lane });
+		};
+		drive(cars[0], 130, 3, 80);
+		drive(cars[1], 100, 3, 140);
+		drive(cars[2], 330, 2, 80);
+		drive(cars[3], 306, 2, 140);
+		drive(cars[4], 530, 2, 80);
+		drive(cars[5], 522, 2, 140);
+		Do("wait 0.1");
+		Assert.True(cars[1].IsChangingLane);
+		Assert.False(cars[2].IsChangingLane);
+		Assert.True(cars[4].IsChangingLane);
 	}
 
 	[Fact]
