@@ -6,7 +6,7 @@ using DALTETEC.Math;
 
 /// <summary>
 /// Drives the truck alongside the player on the track for timeLength seconds of master time, then
-/// sends Deactivatate; the cutscene component on the same object moves the player car in and out.
+/// sends Deactivate; the cutscene component on the same object moves the player car in and out.
 /// </summary>
 public class BigBrotherController : MonoBehaviour {
 	public GameObject playerRef;
@@ -258,10 +258,10 @@ public class BigBrotherController : MonoBehaviour {
 		_dir.y = _oldDirY + (_dir.y - _oldDirY) * dt * 2.0f;
 		_dir.Normalize();
 		
-		// Sent once, because Deactivatate sets isDeactivate; the truck stays out until the
+		// Sent once, because Deactivate sets isDeactivate; the truck stays out until the
 		// cutscene ends.
 		if (_time - startTime >= timeLength && !isDeactivate) {
-			gameObject.SendMessage("Deactivatate");
+			gameObject.SendMessage("Deactivate");
 		}
 		
 		foreach (Transform wheel in wheels) {
@@ -442,7 +442,7 @@ public class BigBrotherController : MonoBehaviour {
 		}
 	}
 
-	public void Deactivatate() {
+	public void Deactivate() {
 		PlayHorn();
 		isDeactivate = true;
 	}

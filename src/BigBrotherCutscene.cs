@@ -4,7 +4,7 @@ using DALTETEC.Math;
 
 /// <summary>
 /// State machine for the player car's entry into, stay in and exit from the truck, driven by the
-/// Activate and Deactivatate messages that reach the controller too.
+/// Activate and Deactivate messages that reach the controller too.
 /// </summary>
 public class BigBrotherCutscene : MonoBehaviour {
 	protected GameObject player;
@@ -171,7 +171,7 @@ public class BigBrotherCutscene : MonoBehaviour {
 		
 		playerTrackPosAtActivation = player.GetComponent<VehicleTrackData>().TrackPosition;
 		
-		// Puts the truck at a set lateral spot for entry; Deactivatate later moves it to 0.75 for
+		// Puts the truck at a set lateral spot for entry; Deactivate later moves it to 0.75 for
 		// the exit.
 		gameObject.SendMessage("EnableTrasversalTarget", 0.35f);
 
@@ -196,7 +196,7 @@ public class BigBrotherCutscene : MonoBehaviour {
 		LevelRoot.Instance.BroadcastMessage("IsPlayerAiEnabled", true);
 	}
 	
-	void Deactivatate() {
+	void Deactivate() {
 		// Deactivation is only expected while the player is driving the truck.
 		Asserts.Assert(State.PlayerPlays == state);
 		
