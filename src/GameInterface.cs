@@ -203,7 +203,7 @@ public class GameInterface : MonoBehaviour
         // Prefs are loaded after Awake's defaults, so any stored values override them.
         LoadPlayerPrefs();
 
-        InterfaceController.Instance.State = 11;
+        InterfaceController.Instance.State = InterfaceController.PreloadPage;
     }
 
     void OnDestroy()
@@ -227,7 +227,7 @@ public class GameInterface : MonoBehaviour
         
         // Pause handling applies only in interface state 6; the popup is opened once while the
         // master clock is paused.
-        if (InterfaceController.Instance.State != 6)
+        if (InterfaceController.Instance.State != InterfaceController.RacePage)
             return;
 
         if (TimeManager.Instance.MasterSource.IsPaused && InterfaceController.Instance.IsPausePopupShowed == false)

@@ -271,7 +271,7 @@ public class Gameplay : MonoBehaviour
 		playerRef.gameObject.SendMessage("SetAIEnabled", true);
 		
 		FiniteStateMachine fsm = LH3Camera.Instance.gameObject.GetComponent<FiniteStateMachine>();
-		fsm.State = 0;			
+		fsm.State = (int)FiniteStateMachine.LH3CameraStates.IDLE;			
 	}
 
 	protected void SetupCamInterp(DALTETECVector3 source, DALTETECVector3 target, float time, float timeLength)
@@ -355,7 +355,7 @@ public class Gameplay : MonoBehaviour
 	void Update()
 	{
 		// Nothing runs until the interface is in its in-game state 6.
-		if (InterfaceController.Instance.State != 6)
+		if (InterfaceController.Instance.State != InterfaceController.RacePage)
 		return;
 		
 		if (!initializated)
@@ -376,7 +376,7 @@ public class Gameplay : MonoBehaviour
 				Debug.Log("----------- finishTrackPos " + finishTrackPos);
 				
 				FiniteStateMachine fsm = LH3Camera.Instance.gameObject.GetComponent<FiniteStateMachine>();
-				fsm.State = 3;		
+				fsm.State = (int)FiniteStateMachine.LH3CameraStates.START;		
 				
 				playerRef.gameObject.SendMessage("SetAIEnabled", true);
 				
@@ -613,7 +613,7 @@ public class Gameplay : MonoBehaviour
 				// Exit codes: 1 win, 2 destroyed, 3 captured, 4 time up. A win goes to the start
 				// scene, and any other outcome goes to the level's end scene.
 				if (status == GameplayStatus.ENDGOOD) {
-					InterfaceController.Instance.State = 3;
+					InterfaceController.Instance.State = InterfaceController.RewardPage;
 					GameInterface.Instance.ExitCode = 1;
 				} else {
 					if (status == GameplayStatus.DESTROYED) {
@@ -623,7 +623,7 @@ public class Gameplay : MonoBehaviour
 					} else if (status == GameplayStatus.TIMESUP) {
 						GameInterface.Instance.ExitCode = 4;
 					}
-					InterfaceController.Instance.State = 4;
+					InterfaceController.Instance.State = InterfaceController.RewardNegativePage;
 				}
 				
 				GameInterface.Instance.OnLoadNewLevel();

@@ -15,7 +15,7 @@ public class LH3Game : MonoBehaviour
         RacingManager.Instance.track.Build();
         TrafficManager.Instance.InitTrafficBranches();
         if (InterfaceController.Instance != null)
-            InterfaceController.Instance.State = 6;
+            InterfaceController.Instance.State = InterfaceController.RacePage;
         Gameplay.Instance.InitializeGameplay();
         LH3Sounds.Instance.ChangeMusic(1);
         LH3Sounds.Instance.SetMusicVolume(0);

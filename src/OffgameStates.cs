@@ -357,12 +357,12 @@ public class OffgameStates
 			comicPageId = 2;
 			// Sets the same state again so the comic page is rebuilt with the new id. This relies
 			// on the controller running exit and enter even when the state number does not change.
-			InterfaceController.Instance.State = 1;
+			InterfaceController.Instance.State = InterfaceController.ComicPage;
 			break;
 		case 2:
 			LH3Sounds.Instance.PlayClickSound();
 			comicPageId = 3;
-			InterfaceController.Instance.State = 1;
+			InterfaceController.Instance.State = InterfaceController.ComicPage;
 			break;
 		case 3:
 			onStartGameplay();
@@ -381,7 +381,7 @@ public class OffgameStates
 			break;
 		case 8:
 			LH3Sounds.Instance.PlayClickSound();
-			InterfaceController.Instance.State = 5;
+			InterfaceController.Instance.State = InterfaceController.RewardFinalPage;
 			break;
 		}
 	}
@@ -1102,7 +1102,7 @@ public class OffgameStates
 	{
 		LH3Sounds.Instance.PlayClickSound();
 		comicPageId = 1;
-		InterfaceController.Instance.State = 1;
+		InterfaceController.Instance.State = InterfaceController.ComicPage;
 	}
 
 	/// <summary>
@@ -1116,13 +1116,13 @@ public class OffgameStates
 		GameInterface.Instance.LevelId = 1;
 		GameInterface.Instance.Score = 0;
 		GameInterface.Instance.SavePlayerPrefs();
-		InterfaceController.Instance.State = 2;
+		InterfaceController.Instance.State = InterfaceController.ChoosePage;
 	}
 
 	protected void onPlayAgainFinalRewardRelease()
 	{
 		LH3Sounds.Instance.PlayClickSound();
-		InterfaceController.Instance.State = 0;
+		InterfaceController.Instance.State = InterfaceController.MainPage;
 	}
 
 	/// <summary>
@@ -1172,24 +1172,24 @@ public class OffgameStates
 		{
 		case 2:
 			comicPageId = 4;
-			InterfaceController.Instance.State = 1;
+			InterfaceController.Instance.State = InterfaceController.ComicPage;
 			break;
 		case 3:
 			comicPageId = 5;
-			InterfaceController.Instance.State = 1;
+			InterfaceController.Instance.State = InterfaceController.ComicPage;
 			break;
 		case 4:
 			comicPageId = 6;
-			InterfaceController.Instance.State = 1;
+			InterfaceController.Instance.State = InterfaceController.ComicPage;
 			break;
 		case 5:
 			comicPageId = 7;
-			InterfaceController.Instance.State = 1;
+			InterfaceController.Instance.State = InterfaceController.ComicPage;
 			break;
 		}
 		// This repeats the state change for every case. For any other level the comic id stays
 		// unchanged from its last value.
-		InterfaceController.Instance.State = 1;
+		InterfaceController.Instance.State = InterfaceController.ComicPage;
 	}
 
 	/// <summary>
@@ -1205,27 +1205,27 @@ public class OffgameStates
 		{
 		case 1:
 			comicPageId = 1;
-			InterfaceController.Instance.State = 1;
+			InterfaceController.Instance.State = InterfaceController.ComicPage;
 			break;
 		case 2:
 			comicPageId = 4;
-			InterfaceController.Instance.State = 1;
+			InterfaceController.Instance.State = InterfaceController.ComicPage;
 			break;
 		case 3:
 			comicPageId = 5;
-			InterfaceController.Instance.State = 1;
+			InterfaceController.Instance.State = InterfaceController.ComicPage;
 			break;
 		case 4:
 			comicPageId = 6;
-			InterfaceController.Instance.State = 1;
+			InterfaceController.Instance.State = InterfaceController.ComicPage;
 			break;
 		case 5:
 			comicPageId = 7;
-			InterfaceController.Instance.State = 1;
+			InterfaceController.Instance.State = InterfaceController.ComicPage;
 			break;
 		case 6:
 			comicPageId = 8;
-			InterfaceController.Instance.State = 1;
+			InterfaceController.Instance.State = InterfaceController.ComicPage;
 			break;
 		}
 	}
@@ -1245,6 +1245,6 @@ public class OffgameStates
 		Debug.Log("onStartGameplay");
 		LH3Sounds.Instance.PlayClickSound();
 		GameInterface.Instance.OnLoadNewLevel();
-		InterfaceController.Instance.State = 10;
+		InterfaceController.Instance.State = InterfaceController.LoadingPage;
 	}
 }

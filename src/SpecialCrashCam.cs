@@ -98,11 +98,11 @@ public class SpecialCrashCam : MonoBehaviour {
 		}
 		firstTime = false;
 		
-		// After 1.5 seconds of scaled time returns the main camera state machine to state 0, which
+		// After 1.5 seconds of scaled time returns the main camera state machine to the idle state, which
 		// triggers exit.
 		if ((time - startTime) > 1.5f) {
 			FiniteStateMachine fsm = LH3Camera.Instance.gameObject.GetComponent<FiniteStateMachine>();
-			fsm.State = 0;
+			fsm.State = (int)FiniteStateMachine.LH3CameraStates.IDLE;
 		}
 		
 	}

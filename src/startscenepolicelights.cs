@@ -75,8 +75,8 @@ public class StartScenePoliceLights : MonoBehaviour
 		{
 		case InterfaceController.ChoosePage:
 		case InterfaceController.MainPage:
-		case 3:
-		case 7:
+		case InterfaceController.RewardPage:
+		case InterfaceController.HelpPage:
 		case InterfaceController.RewardNegativePage:
 			shouldLightBeOn = true;
 			break;
