@@ -43,7 +43,7 @@ public class Bonus : MonoBehaviour {
                 // Morph grows with missing energy, e.g. energy 60 gives t 0.2 and a morph of √0.2
                 // ≈ 0.45; t at or below 0.01 gives 0.
                 float t = (100.0f - vehicleHealth.Energy) * 0.01f * 0.5f;
-                other.transform.parent.gameObject.BroadcastMessage("SetMorph", t > (0.01f*1.0f) ? Mathf.Sqrt(t) : 0.0f, SendMessageOptions.DontRequireReceiver);
+                other.transform.parent.gameObject.BroadcastMessage("SetMorph", t > 0.01f ? Mathf.Sqrt(t) : 0.0f, SendMessageOptions.DontRequireReceiver);
 
                 FlyierController flyier = LH3Camera.Instance.gameObject.GetComponent<FlyierController>();
                 FlyierController.Flyier fButt = flyier.CreateFlyier("{ingame_health_restored}", "myriad_big", Screen.width * 0.5f, Screen.height * 0.5f, new Color(1.0f, 0.68235294117647054f, 0.0f, 1.0f), TimeManager.Instance.MasterSource.TotalTime, 2.0f);

@@ -116,7 +116,7 @@ public class FlyierController : MonoBehaviour
             // A value of -1 means "not set", leaving scale at 1; SetupFlyierBehaviour is what
             // assigns real sizes.
             if (startSize != -1.0f)
-                size = startSize + (endSize - startSize) * (float)Math.Min(dtime * sizeTimeCoeff, 1);
+                size = startSize + (endSize - startSize) * Math.Min(dtime * sizeTimeCoeff, 1);
 
             txt.Position = new Vector2(x, y);
             txt.ScreenRect = new Rect(txt.Position.x, txt.Position.y, width, height);
@@ -127,10 +127,10 @@ public class FlyierController : MonoBehaviour
                 Color color = txt.Color;
                 // Fade weight stays 0 until dtime passes startBlendTime, then ramps to 1;
                 // startBlendTime must stay below 1 or this divides by zero.
-                float i = (float)Math.Max(0, (dtime - startBlendTime) / (1.0f - startBlendTime));
+                float i = Math.Max(0, (dtime - startBlendTime) / (1.0f - startBlendTime));
                 // For FIXED1 at dtime 0.75: i = 0.5, alpha = 1 - 0.375 = 0.625, so the fade speeds
                 // up toward the end.
-                color.a = startBlend + (endBlend - startBlend) * (float)Math.Min(dtime * i, 1f);
+                color.a = startBlend + (endBlend - startBlend) * Math.Min(dtime * i, 1f);
                 txt.Color = color;
             }
 

@@ -269,7 +269,7 @@ public class GameInterface : MonoBehaviour
     public static double DateTimeToTimestamp(DateTime value)
     {
         var result = value.ToUniversalTime().Subtract(new DateTime(1970, 1, 1, 0, 0, 0, 0));
-        return (double)result.TotalSeconds;
+        return result.TotalSeconds;
     }
 
     public static double GetTimestampToNow(double timestamp)

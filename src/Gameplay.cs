@@ -286,7 +286,7 @@ public class Gameplay : MonoBehaviour
 	private void Awake()
 	{
 		// Only one Gameplay may exist at a time; OnDestroy clears the slot.
-		Asserts.Assert((UnityEngine.Object) null == (UnityEngine.Object) instance);
+		Asserts.Assert(null == instance);
 		instance = this;
 		status = GameplayStatus.INIT;
 		Score = GameInterface.Instance.Score;
@@ -672,8 +672,8 @@ public class Gameplay : MonoBehaviour
 
 	private void OnDestroy()
 	{
-		Asserts.Assert((UnityEngine.Object) this == (UnityEngine.Object) instance);
-		instance = (Gameplay) null;
+		Asserts.Assert(this == instance);
+		instance = null;
 	}
 	
 	/// <summary>

@@ -56,7 +56,7 @@ public class Health : MonoBehaviour
   		// Negative draws always fall below half and snap to -deadForceX. Only draws of at least
   		// half the range keep their value on the positive side.
   		if (force.x < deadForceX * 0.5f) {
-  			force.x = (float) deadForceX * Math.Sign(force.x);
+  			force.x = deadForceX * Math.Sign(force.x);
   		}
   		
   		force.z = UnityEngine.Random.Range(-deadForceZ, deadForceZ);

@@ -306,7 +306,7 @@ public class PoliceAI : MonoBehaviour
 			{
 				// Velocity change is applied to this car on a front impact and to the other
 				// vehicle otherwise, both at 80% of the impact sum.
-				base.rigidbody.AddForce(collision.impactForceSum * 0.8f, ForceMode.VelocityChange);
+				rigidbody.AddForce(collision.impactForceSum * 0.8f, ForceMode.VelocityChange);
 				hitPlayerTimer = TimeManager.Instance.MasterSource.TotalTime;
 			}
 			else

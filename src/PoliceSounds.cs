@@ -11,7 +11,7 @@ public class PoliceSounds : MonoBehaviour {
 	
 	private void Awake () {		
 
-		sirenSource = base.gameObject.AddComponent<AudioSource> ();
+		sirenSource = gameObject.AddComponent<AudioSource> ();
 		sirenSource.playOnAwake = false;
 		sirenSource.clip = sirenClip;
 		sirenSource.loop = true;
@@ -23,7 +23,7 @@ public class PoliceSounds : MonoBehaviour {
 		sirenSource.maxDistance = 100f;
 		sirenSource.velocityUpdateMode = AudioVelocityUpdateMode.Fixed;
 		
-		gunSource = base.gameObject.AddComponent<AudioSource> ();
+		gunSource = gameObject.AddComponent<AudioSource> ();
 		gunSource.playOnAwake = false;
 		gunSource.clip = gunClip;
 		gunSource.loop = false;

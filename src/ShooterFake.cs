@@ -69,12 +69,12 @@ public class ShooterFake : MonoBehaviour {
 				targetRef.transform.parent.gameObject.BroadcastMessage("Shooted");
 			}
 			
-			Muzzle muzzle = base.gameObject.GetComponentInChildren<Muzzle>();
+			Muzzle muzzle = gameObject.GetComponentInChildren<Muzzle>();
 			if (muzzle != null) {
 				muzzle.startMuzzle(curTime);
 			}
 			
-			base.gameObject.SendMessage("DoShoot");
+			gameObject.SendMessage("DoShoot");
 		}
 		
 	}

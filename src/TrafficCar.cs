@@ -168,7 +168,7 @@ public class TrafficCar : MonoBehaviour {
 			// The cone hurts cops always, and the player only while AI drives the player is off
 			// and has been off for more than 0.5 s.
 			if ( ( isPlayer && !_aiEnabled && TimeManager.Instance.MasterSource.TotalTime - Gameplay.Instance._notAiEnabledTimer > 0.5f) || isCopOrPlayer ){
-				if (((GameObject)coneRef.gameObject).active){
+				if (coneRef.gameObject.active){
 					float otherSpeed = 0f;
 					if (isPlayer){
 						otherSpeed = collision.gameObject.GetComponent<VehiclePhysics>().PrevSpeed.magnitude;
@@ -501,8 +501,8 @@ public class TrafficCar : MonoBehaviour {
 				}
 			}
 			
-			((Transform)coneRef).transform.position = (Vector3)coneRefPos;
-			((Transform)coneRef).transform.LookAt( ((Transform)coneRef).transform.position+refCorrect );
+			coneRef.transform.position = (Vector3)coneRefPos;
+			coneRef.transform.LookAt( coneRef.transform.position+refCorrect );
 		}
 	}
 	
@@ -547,7 +547,7 @@ public class TrafficCar : MonoBehaviour {
 				
 				isFounded = true;
 				// Overlap radius is half the box collider diagonal, roughly the car's own extent.
-				Collider[] carCols = Physics.OverlapSphere((Vector3)pos, ((Component)base.collider).gameObject.GetComponent<BoxCollider>().size.magnitude*0.5f);
+				Collider[] carCols = Physics.OverlapSphere((Vector3)pos, collider.gameObject.GetComponent<BoxCollider>().size.magnitude*0.5f);
 				foreach ( Collider c in carCols ) {
 					if ( c.isTrigger ) {
 						continue;
@@ -574,12 +574,12 @@ public class TrafficCar : MonoBehaviour {
 			}
 		}
 		
-		base.rigidbody.position = (Vector3)pos;
-		base.rigidbody.rotation = Quaternion.LookRotation((Vector3)(dir*direction));
+		rigidbody.position = (Vector3)pos;
+		rigidbody.rotation = Quaternion.LookRotation((Vector3)(dir*direction));
 		
 		// Start at cruise speed so the car does not accelerate from rest in live traffic.
-		base.rigidbody.velocity = (Vector3)(dir*direction*aiBase.targetSpeed);
-		((Behaviour)base.gameObject.GetComponent<VehicleRestore>()).enabled = true;
+		rigidbody.velocity = (Vector3)(dir*direction*aiBase.targetSpeed);
+		gameObject.GetComponent<VehicleRestore>().enabled = true;
 		
 		if ( tankRef != null ) {
 			tankRef.transform.LookAt(tankRef.transform.position - transform.forward, transform.up);
@@ -607,8 +607,8 @@ public class TrafficCar : MonoBehaviour {
 		changeRoadLineEnabled = true;
 		
 		if ( null != coneRef ) {
-			((GameObject)coneRef.gameObject).active = true;
-			((Renderer)((Component)coneRef).gameObject.GetComponent<MeshRenderer>()).enabled = !Gameplay.Instance.bigBrotherRef.active;
+			coneRef.gameObject.active = true;
+			coneRef.gameObject.GetComponent<MeshRenderer>().enabled = !Gameplay.Instance.bigBrotherRef.active;
 		}
 	}
 	
@@ -626,7 +626,7 @@ public class TrafficCar : MonoBehaviour {
 		explGo.transform.parent = transform;
 		Destroy(explGo, 2);
 		
-		((Behaviour)base.gameObject.GetComponent<VehicleRestore>()).enabled = false;
+		gameObject.GetComponent<VehicleRestore>().enabled = false;
 		
 		if ( null != shadow ) {
 			shadow.active = false;
@@ -634,11 +634,11 @@ public class TrafficCar : MonoBehaviour {
 		
 		FollowVehicleClassic camScript = Camera.mainCamera.GetComponent<FollowVehicleClassic>();
 		if ( null != camScript ) {
-			camScript.OnCrash(base.gameObject,curTime);
+			camScript.OnCrash(gameObject,curTime);
 		}
 		
 		if ( coneRef != null ) {
-			((GameObject)coneRef.gameObject).active = false;
+			coneRef.gameObject.active = false;
 		}
 	}
 	
@@ -657,7 +657,7 @@ public class TrafficCar : MonoBehaviour {
 	}
 	
 	public void TrafficTruckExplosion(Vector3 pos){
-		Vector3 dist = pos - base.gameObject.transform.position;
+		Vector3 dist = pos - gameObject.transform.position;
 		dist.y = 0;
 		float mag = dist.magnitude;
 		if ( mag < 50 ){
