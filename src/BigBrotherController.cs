@@ -231,8 +231,6 @@ public class BigBrotherController : MonoBehaviour {
 
 		RaycastHit nearest;
 		
-		VehiclePhysics playerPhysics = playerRef.GetComponent<VehiclePhysics>();
-		
 		// Casts down from 1000 up and ignores the truck itself, ramps and every vehicle, so only
 		// the road gives the height and normal.
 		if (Physics.Raycast((Vector3)(_pos + DALTETECVector3.up * 1000.0f), (Vector3)DALTETECVector3.down, out nearest, 1500.0f, ~(
@@ -327,10 +325,6 @@ public class BigBrotherController : MonoBehaviour {
         	SoundsManager.Instance.PlaySource(audio);
 		}
 
-		VehiclePhysics playerPhysics = playerRef.GetComponent<VehiclePhysics>();
-		// Not used by the rest of this method.
-		float power = 1.0f - playerPhysics.Speed * 0.001f;
-		
 		VehicleTrackData playerData = playerRef.GetComponent<VehicleTrackData>();
 		// Spawns 50 units behind the player, at least 0.01 so a track start is never passed.
 		float startOffset = playerData.TrackPosition - 50.0f;

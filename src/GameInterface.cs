@@ -274,8 +274,7 @@ public class GameInterface : MonoBehaviour
 
     public static double GetTimestampToNow(double timestamp)
     {
-        double a = DateTimeToTimestamp(DateTime.UtcNow);
-        return a - timestamp;
+        return DateTimeToTimestamp(DateTime.UtcNow) - timestamp;
     }
 
     public void SavePlayerPrefs()

@@ -167,11 +167,10 @@ public class Helicopter : MonoBehaviour
 
         muzzleList = gameObject.GetComponentsInChildren<Muzzle>();
 
-        foreach (Transform child1 in transform)
+        foreach (Transform copter in transform)
         {
-            if (child1.name.StartsWith("police_copter"))
+            if (copter.name.StartsWith("police_copter"))
             {
-				Transform copter = child1;
                 foreach (Transform child in copter)
                 {
                     if (child.name.StartsWith("MainPropeller"))

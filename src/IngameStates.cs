@@ -391,10 +391,8 @@ public class IngameStates {
 			bigTruckTextInstructionsSuffix.Text = string.Empty;
 		}
 		// Place instructions message in a row
-		Vector2 length1 = bigTruckTextInstructions.TextSize;
-		float tlw = length1.x;
-		Vector2 length2 = bigTruckTextInstructionsSuffix.TextSize;
-		float tsw = length2.x;
+		float tlw = bigTruckTextInstructions.TextSize.x;
+		float tsw = bigTruckTextInstructionsSuffix.TextSize.x;
 		float mp = 5f;
 		// totalWidth is computed for the row but the row is placed at a fixed 95-pixel start.
 		float totalWidth = tlw + tsw + bigTruckKeyInstructions.ScreenRect.width + mp + mp;
@@ -434,8 +432,7 @@ public class IngameStates {
 		bigTruckKeyTutorial = InterfaceController.Instance.CreateOverlay("Ingame", "LRArrows", .82f, .4f);
 		bigTruckKeyTutorial.Visibility = false;
 
-		Vector2 lengthT1 = bigTruckTextTutorial.TextSize;
-		float tltw = lengthT1.x;
+		float tltw = bigTruckTextTutorial.TextSize.x;
 		float ttsw =  bigTruckTextTutorialSuffix.TextSize.x;
 		float tmp = 5f;
 		float ttotalWidth = tltw + ttsw + bigTruckKeyTutorial.ScreenRect.width + tmp + tmp;

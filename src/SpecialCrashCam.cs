@@ -77,9 +77,7 @@ public class SpecialCrashCam : MonoBehaviour {
 				break;
 		}
 
-		Vector3 p = target.transform.TransformPoint(camSourceOffset);
-		
-		gameObject.transform.position = p;
+		gameObject.transform.position = target.transform.TransformPoint(camSourceOffset);
 		gameObject.transform.LookAt(target.transform.TransformPoint(camTargetOffset));
 		
 		Quaternion startRot = gameObject.transform.rotation;

@@ -83,8 +83,7 @@ public class StartCam : MonoBehaviour {
 			factor = 1.0f;	
 		}
 
-		Vector3 pos = startPos + (factor)*Vector3.up*1.25f + deltaPos*25.0f;
-		gameObject.transform.position = pos;			
+		gameObject.transform.position = startPos + (factor)*Vector3.up*1.25f + deltaPos*25.0f;			
 		gameObject.transform.LookAt(target.transform.position);		
 		
 		if (targetPolice != null && camIntTimer != -1.0f) {		
@@ -114,8 +113,7 @@ public class StartCam : MonoBehaviour {
 			
 			float rapp = factorCam;
 			gameObject.transform.position = (Vector3.Lerp(prevPos, gameObject.transform.position, rapp));
-			Quaternion rot = Quaternion.Slerp (prevRot, gameObject.transform.rotation, rapp);
-			gameObject.transform.rotation = rot;			
+			gameObject.transform.rotation = Quaternion.Slerp (prevRot, gameObject.transform.rotation, rapp);			
 						
 		}
 		

@@ -536,8 +536,7 @@ public class TrafficCar : MonoBehaviour {
 		// used anyway.
 		while ( !isFounded ) {
 			if ( Physics.Raycast((Vector3)(pos+DALTETECVector3.up*1000f), (Vector3)DALTETECVector3.down, out hit, 1500, ~((1 << LayerMask.NameToLayer("Ignore Raycast"))|(1 << LayerMask.NameToLayer("BranchWalls"))))) {
-				Vector3 b = hit.point;
-				pos.y = b.y;
+				pos.y = hit.point.y;
 				
 				normal = DALTETECVector3.Cross(DALTETECVector3.up, (DALTETECVector3)hit.normal );
 				if ( DALTETECVector3.Dot(normal,normal) > DALTETECMath.SqrEpsilon ) {

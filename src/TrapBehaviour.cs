@@ -62,7 +62,6 @@ public class TrapBehaviour : MonoBehaviour
                 go.enabled = false;
             }
             //-----------------------
-            float totalTime = TimeManager.Instance.MasterSource.TotalTime;
             {
                 foreach (GameObject go in trapExplosionList)
                 {
