@@ -131,7 +131,7 @@ public class BigBrotherController : MonoBehaviour {
 		}
 		
 		float _time = TimeManager.Instance.MasterSource.TotalTime;
-		float axisForward = Input.GetAxis("Horizontal");
+		float axisHorizontal = Input.GetAxis("Horizontal");
 		float dt = TimeManager.Instance.MasterSource.DeltaTime;
 		
 		
@@ -149,8 +149,8 @@ public class BigBrotherController : MonoBehaviour {
 		// frame toward the target.
 		if (trasversalTargetOn == true) {
 			_trasversalVel = Mathf.Clamp(trasversalTarget - _trasversal, -0.1f, 0.1f);
-		} else if (axisForward != 0.0f) {
-			if (axisForward > 0.0f) {
+		} else if (axisHorizontal != 0.0f) {
+			if (axisHorizontal > 0.0f) {
 				// Steering against the curve ramps up at 0.4x and reversing direction at 2.5x,
 				// e.g. dt 0.02 gives 0.002, or 0.005 when reversing.
 				float increment = dt * 0.1f;
@@ -164,7 +164,7 @@ public class BigBrotherController : MonoBehaviour {
 				if (_trasversalVel > 1.0f) {
 					_trasversalVel = 1.0f;
 				}
-			} else if (axisForward < 0.0f) {
+			} else if (axisHorizontal < 0.0f) {
 				float increment = dt * 0.1f;
 				if (curve > 0.0f) {
 					increment *= 0.4f;

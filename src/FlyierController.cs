@@ -203,19 +203,18 @@ public class FlyierController : MonoBehaviour
 
         float time = TimeManager.Instance.MasterSource.TotalTime;
         float dt = TimeManager.Instance.MasterSource.DeltaTime;
-        List<Flyier> deleteList = new List<Flyier>();
+        List<Flyier> keepList = new List<Flyier>();
 
-        // deleteList actually holds the survivors; finished flyiers are destroyed and dropped by
-        // swapping lists.
+        // Finished flyiers are destroyed and dropped by swapping lists.
         foreach (Flyier f in flyierList)
         {
             if (!(f.Update(time, dt)))
-                deleteList.Add(f);
+                keepList.Add(f);
             else
                 f.txt.Destroy();
         }
 
         flyierList.Clear();
-        flyierList = deleteList;
+        flyierList = keepList;
     }
 }

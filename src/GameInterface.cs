@@ -123,21 +123,21 @@ public class GameInterface : MonoBehaviour
     /// </summary>
     public bool ShowCinematicCam(TrapBehaviour.TrapType type)
     {
-        bool flag = true;
+        bool alreadySeen = true;
         bool result = true;
 
         if (type == TrapBehaviour.TrapType.Gate)
-            flag = _trapGate;
+            alreadySeen = _trapGate;
         else if (type == TrapBehaviour.TrapType.Overpass)
-            flag = _trapOverpass;
+            alreadySeen = _trapOverpass;
         else if (type == TrapBehaviour.TrapType.PoliceBlock)
-            flag = _trapPoliceBlock;
+            alreadySeen = _trapPoliceBlock;
         else if (type == TrapBehaviour.TrapType.Sign)
-            flag = _trapSign;
+            alreadySeen = _trapSign;
         else if (type == TrapBehaviour.TrapType.Truck)
-            flag = _trapTruck;
+            alreadySeen = _trapTruck;
 
-        if (flag == false)
+        if (alreadySeen == false)
         {
             if (type == TrapBehaviour.TrapType.Gate)
                 _trapGate = true;

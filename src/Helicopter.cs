@@ -192,7 +192,7 @@ public class Helicopter : MonoBehaviour
 
         _dir = trackData.TokenTangent;
         float dt = Time.fixedDeltaTime;
-        float sinceStart = TimeManager.Instance.MasterSource.TotalTime;
+        float totalTime = TimeManager.Instance.MasterSource.TotalTime;
 
         float distFromPlayer = playerTrackData.TrackPosition - trackData.TrackPosition;
         // Aim point sits 65 units behind the player, so the helicopter settles about 65 units
@@ -323,10 +323,10 @@ public class Helicopter : MonoBehaviour
             {
                 // A timer of -1 means no launch is pending. Setting it starts the muzzle effect,
                 // and the missile follows 0.5 s later.
-                if(missileLauncher[missileLauncherId].CanFire(sinceStart) && muzzleListTimer[missileLauncherId] == -1)
+                if(missileLauncher[missileLauncherId].CanFire(totalTime) && muzzleListTimer[missileLauncherId] == -1)
                 {
-                    muzzleListTimer[missileLauncherId] = sinceStart;
-                    muzzleList[missileLauncherId].startMuzzle(sinceStart);
+                    muzzleListTimer[missileLauncherId] = totalTime;
+                    muzzleList[missileLauncherId].startMuzzle(totalTime);
                     // The direction is stored at the start of the muzzle, so the missile keeps the
                     // aim from that moment and not from when it leaves.
                     futureMissileDir = missileDir;
@@ -337,7 +337,7 @@ public class Helicopter : MonoBehaviour
         
         // The timer is reset only after Fire returns a missile, so a failed Fire is retried on
         // each later step.
-        if(muzzleListTimer[missileLauncherId] != - 1 && sinceStart - muzzleListTimer[missileLauncherId] > 0.5f)
+        if(muzzleListTimer[missileLauncherId] != - 1 && totalTime - muzzleListTimer[missileLauncherId] > 0.5f)
         {
             Missile m = missileLauncher[missileLauncherId].Fire();
             if(m != null)
@@ -350,7 +350,7 @@ public class Helicopter : MonoBehaviour
                 // cooldown starts from this shot.
                 missileLauncherId++;
                 if(missileLauncherId == missileLauncher.Length) missileLauncherId = 0;
-                missileLauncher[missileLauncherId].LastShotTime = sinceStart;
+                missileLauncher[missileLauncherId].LastShotTime = totalTime;
             }
         }
 
@@ -363,7 +363,7 @@ public class Helicopter : MonoBehaviour
         // the player, but in autopilot only while the big truck is active.
         if (!_goOut)
         {
-            if(sinceStart - _startTime > _timeLenght)
+            if(totalTime - _startTime > _timeLenght)
             {
                 _goOut = true;
             }

@@ -108,11 +108,11 @@ public class IngameStates {
 	public void UpdateMap(float value) {
 		// Progress 0..1 maps to a y fraction from 0.76 (start) up to 0.165 (finish), so the marker
 		// climbs the vertical bar; e.g. 0.5 gives 0.165 + 0.595 * 0.5 = 0.4625.
-		float x = 0.165f + 0.59499997f * (1f - value);
-		if (x == playerCheckY) return;
+		float y = 0.165f + 0.59499997f * (1f - value);
+		if (y == playerCheckY) return;
 		// Only y changes; the marker keeps the x, width and height it was created with.
-		playerCheck.ScreenRect = new Rect(.02f * Screen.width, x * Screen.height, playerCheck.ScreenRect.width, playerCheck.ScreenRect.height);
-		playerCheckY = x;
+		playerCheck.ScreenRect = new Rect(.02f * Screen.width, y * Screen.height, playerCheck.ScreenRect.width, playerCheck.ScreenRect.height);
+		playerCheckY = y;
 	}
 
 	/// <summary>

@@ -798,18 +798,18 @@ public class InterfaceController : UIController {
 
     void onPopupResumeRelease() {
 		LH3Sounds.Instance.PlayClickSound();
-        // Despite its name, this holds whether time is paused. Only a paused game is resumed.
-        bool isResumed = TimeManager.Instance.MasterSource.IsPaused;
-		Debug.Log("***onPopupResumeRelease*** "+isResumed);
+        // Only a paused game is resumed.
+        bool isPaused = TimeManager.Instance.MasterSource.IsPaused;
+		Debug.Log("***onPopupResumeRelease*** "+isPaused);
 		
-		if(isResumed) {
+		if(isPaused) {
 			this.HidePopup();
 		}
 		
-		isResumed = TimeManager.Instance.MasterSource.IsPaused;
-		Debug.Log("post HidePopup di onPopupResumeRelease*** "+isResumed);
-		btnPlay.Visibility = isResumed;
-        btnPause.Visibility = !isResumed;
+		isPaused = TimeManager.Instance.MasterSource.IsPaused;
+		Debug.Log("post HidePopup di onPopupResumeRelease*** "+isPaused);
+		btnPlay.Visibility = isPaused;
+        btnPause.Visibility = !isPaused;
     }
     
 	void onHelpPlayRelease() {

@@ -174,11 +174,11 @@ public class OffgameStates
 		btnPlay.TextColor = txtColor;
 		// Continue is usable only for saved levels 2 to 5. Level 1 means nothing has been
 		// finished, and 6 means the game is complete, which the Continue switch has no comic for.
-		bool visibility = GameInterface.Instance.LevelId > 1 && GameInterface.Instance.LevelId < 6;
+		bool canContinue = GameInterface.Instance.LevelId > 1 && GameInterface.Instance.LevelId < 6;
 		btnContinue = UIHelper.Instance.CreateButton("btn_continue", new DALTETEC.UI.UIRect(-0.04f, 0.867f, 0.338f, 0.125f), "{btn_sp_continue}");
 		btnContinue.onRelease = onContinueStartPageRelease;
-		btnContinue.TextColor = ((!visibility) ? txtColorGh : txtColor);
-		btnContinue.State = ((!visibility) ? DALTETEC.UI.Button.StateType.Disabled : DALTETEC.UI.Button.StateType.Normal);
+		btnContinue.TextColor = ((!canContinue) ? txtColorGh : txtColor);
+		btnContinue.State = ((!canContinue) ? DALTETEC.UI.Button.StateType.Disabled : DALTETEC.UI.Button.StateType.Normal);
 		// A new run through starts without a pending unlock message.
 		unlockedCar = false;
 		txtMoreGames = new DALTETEC.UI.spill.DaltavikBitmapFontText();
@@ -220,29 +220,28 @@ public class OffgameStates
 		{
 			return;
 		}
-		float num = 3f;
-		float num2 = 180f;
-		float num3 = 21f;
-		float num4 = 0f;
-		GUIStyle gUIStyle = new GUIStyle("box");
-		GUI.Label(new Rect(num, num2, 200f, 22f), "Level select for testing only");
-		if (GUI.Button(new Rect(num, num2 + num3 * 1f + num4, 100f, 20f), "Level 1", gUIStyle))
+		float left = 3f;
+		float top = 180f;
+		float rowHeight = 21f;
+		GUIStyle boxStyle = new GUIStyle("box");
+		GUI.Label(new Rect(left, top, 200f, 22f), "Level select for testing only");
+		if (GUI.Button(new Rect(left, top + rowHeight * 1f, 100f, 20f), "Level 1", boxStyle))
 		{
 			onCheatLevel1Release();
 		}
-		if (GUI.Button(new Rect(num, num2 + num3 * 2f + num4, 100f, 20f), "Level 2", gUIStyle))
+		if (GUI.Button(new Rect(left, top + rowHeight * 2f, 100f, 20f), "Level 2", boxStyle))
 		{
 			onCheatLevel2Release();
 		}
-		if (GUI.Button(new Rect(num, num2 + num3 * 3f + num4, 100f, 20f), "Level 3", gUIStyle))
+		if (GUI.Button(new Rect(left, top + rowHeight * 3f, 100f, 20f), "Level 3", boxStyle))
 		{
 			onCheatLevel3Release();
 		}
-		if (GUI.Button(new Rect(num, num2 + num3 * 4f + num4, 100f, 20f), "Level 4", gUIStyle))
+		if (GUI.Button(new Rect(left, top + rowHeight * 4f, 100f, 20f), "Level 4", boxStyle))
 		{
 			onCheatLevel4Release();
 		}
-		if (GUI.Button(new Rect(num, num2 + num3 * 5f + num4, 100f, 20f), "Level 5", gUIStyle))
+		if (GUI.Button(new Rect(left, top + rowHeight * 5f, 100f, 20f), "Level 5", boxStyle))
 		{
 			onCheatLevel5Release();
 		}
@@ -421,9 +420,9 @@ public class OffgameStates
 		StartSceneController.Instance.SetupGfx(GameInterface.Instance.CarId);
 		// Both arrows are always enabled, because there are only two cars and each arrow toggles
 		// between them.
-		bool visibility = true;
-		btnPrevCar.State = (visibility ? DALTETEC.UI.Button.StateType.Normal : DALTETEC.UI.Button.StateType.Disabled);
-		btnNextCar.State = (visibility ? DALTETEC.UI.Button.StateType.Normal : DALTETEC.UI.Button.StateType.Disabled);
+		bool arrowsEnabled = true;
+		btnPrevCar.State = (arrowsEnabled ? DALTETEC.UI.Button.StateType.Normal : DALTETEC.UI.Button.StateType.Disabled);
+		btnNextCar.State = (arrowsEnabled ? DALTETEC.UI.Button.StateType.Normal : DALTETEC.UI.Button.StateType.Disabled);
 		btnContinue = UIHelper.Instance.CreateButton("btn_back", new DALTETEC.UI.UIRect(0.798f, 0.905f, 0.25f, 0.098f), "{btn_sp_continue}");
 		btnContinue.onRelease = onChooseContinue;
 		btnContinue.TextColor = txtColor;
@@ -477,10 +476,10 @@ public class OffgameStates
 		logo = InterfaceController.Instance.CreateOverlay("Offgame", "h_logo_small", 0.688f, 0f);
 		// The average speed is truncated to whole km/h before scoring. Example: speed 57.9 gives
 		// 57, bonus 570; energy 40 % gives bonus 400; score 1000 then totals 1970.
-		int num = (int)RewardParameters.Instance.AvgSpeed;
-		int num2 = num * 10;
-		int num3 = RewardParameters.Instance.EnergySaved * 10;
-		int num4 = RewardParameters.Instance.Score + num3 + num2;
+		int avgSpeed = (int)RewardParameters.Instance.AvgSpeed;
+		int avgSpeedScore = avgSpeed * 10;
+		int energySavedScore = RewardParameters.Instance.EnergySaved * 10;
+		int totalScore = RewardParameters.Instance.Score + energySavedScore + avgSpeedScore;
 		rewardTitle = new DALTETEC.UI.spill.DaltavikBitmapFontText();
 		rewardTitle.Font = UIManager.Instance.GetFont("myriad_medium");
 		rewardTitle.Align = DALTETEC.UI.BitmapFontText.TextAlign.MiddleCenter;
@@ -515,7 +514,7 @@ public class OffgameStates
 		energySavedScoreValueText = new DALTETEC.UI.spill.DaltavikBitmapFontText();
 		energySavedScoreValueText.Font = UIManager.Instance.GetFont("myriad_medium");
 		energySavedScoreValueText.Align = DALTETEC.UI.BitmapFontText.TextAlign.MiddleRight;
-		energySavedScoreValueText.Text = num3.ToString();
+		energySavedScoreValueText.Text = energySavedScore.ToString();
 		energySavedScoreValueText.ScreenRect = new DALTETEC.UI.UIRect(0.68f, 0.45f, 0.3f, 0.046f);
 		energySavedScoreValueText.Color = txtColor;
 		avgspeedText = new DALTETEC.UI.spill.DaltavikBitmapFontText();
@@ -527,13 +526,13 @@ public class OffgameStates
 		avgspeedValueText = new DALTETEC.UI.spill.DaltavikBitmapFontText();
 		avgspeedValueText.Font = UIManager.Instance.GetFont("myriad_medium");
 		avgspeedValueText.Align = DALTETEC.UI.BitmapFontText.TextAlign.MiddleRight;
-		avgspeedValueText.Text = num + " kmh";
+		avgspeedValueText.Text = avgSpeed + " kmh";
 		avgspeedValueText.ScreenRect = new DALTETEC.UI.UIRect(0.665f, 0.527f, 0.156f, 0.046f);
 		avgspeedValueText.Color = txtColor;
 		avgspeedScoreValueText = new DALTETEC.UI.spill.DaltavikBitmapFontText();
 		avgspeedScoreValueText.Font = UIManager.Instance.GetFont("myriad_medium");
 		avgspeedScoreValueText.Align = DALTETEC.UI.BitmapFontText.TextAlign.MiddleRight;
-		avgspeedScoreValueText.Text = num2.ToString();
+		avgspeedScoreValueText.Text = avgSpeedScore.ToString();
 		avgspeedScoreValueText.ScreenRect = new DALTETEC.UI.UIRect(0.68f, 0.527f, 0.3f, 0.046f);
 		avgspeedScoreValueText.Color = txtColor;
 		totalScoreText = new DALTETEC.UI.spill.DaltavikBitmapFontText();
@@ -545,7 +544,7 @@ public class OffgameStates
 		totalScoreValueText = new DALTETEC.UI.spill.DaltavikBitmapFontText();
 		totalScoreValueText.Font = UIManager.Instance.GetFont("myriad_medium");
 		totalScoreValueText.Align = DALTETEC.UI.BitmapFontText.TextAlign.MiddleRight;
-		totalScoreValueText.Text = num4.ToString();
+		totalScoreValueText.Text = totalScore.ToString();
 		totalScoreValueText.ScreenRect = new DALTETEC.UI.UIRect(0.68f, 0.621f, 0.3f, 0.046f);
 		totalScoreValueText.Color = txtColor;
 		btnContinue = UIHelper.Instance.CreateButton("btn_back", new DALTETEC.UI.UIRect(0.798f, 0.905f, 0.25f, 0.098f), "{btn_sp_continue}");
@@ -555,7 +554,7 @@ public class OffgameStates
 		// routes onContinueRewardRelease to the final comic.
 		GameInterface.Instance.LevelId = RewardParameters.Instance.LevelId + 1;
 		// The saved score is replaced by the new total, which includes both bonuses.
-		GameInterface.Instance.Score = num4;
+		GameInterface.Instance.Score = totalScore;
 		// The second car unlocks only after mission 5, and only once; unlockedCar remembers it for
 		// the final page's message.
 		if (RewardParameters.Instance.LevelId == 5 && !GameInterface.Instance.UnlockCar)
@@ -863,10 +862,10 @@ public class OffgameStates
 	/// </summary>
 	public void OnPreloadPageEnter(DALTETEC.UI.UIController self, float time)
 	{
-		Fader component = UIManager.Instance.gameObject.GetComponent<Fader>();
-		if (null == component)
+		Fader fader = UIManager.Instance.gameObject.GetComponent<Fader>();
+		if (null == fader)
 		{
-			component = UIManager.Instance.gameObject.AddComponent<Fader>();
+			fader = UIManager.Instance.gameObject.AddComponent<Fader>();
 		}
 		logo = InterfaceController.Instance.CreateOverlay("Offgame", "h_logo_small", 0.688f, 0f);
 		loadingText = new DALTETEC.UI.spill.DaltavikBitmapFontText();
@@ -886,13 +885,13 @@ public class OffgameStates
 	/// </summary>
 	public void OnPreloadPageExec(DALTETEC.UI.UIController self, float time)
 	{
-		float realtimeSinceStartup = Time.realtimeSinceStartup;
-		if (!(realtimeSinceStartup > loadingTextBlinkTime))
+		float now = Time.realtimeSinceStartup;
+		if (!(now > loadingTextBlinkTime))
 		{
 			return;
 		}
 		loadingDotCounter++;
-		loadingTextBlinkTime = realtimeSinceStartup + 0.2f;
+		loadingTextBlinkTime = now + 0.2f;
 		switch (loadingDotCounter)
 		{
 		case 0:
@@ -933,11 +932,11 @@ public class OffgameStates
 		{
 			StartSceneController.Instance.OnDefaultPage();
 		}
-		Fader component = UIManager.Instance.gameObject.GetComponent<Fader>();
-		if (null == component)
+		Fader fader = UIManager.Instance.gameObject.GetComponent<Fader>();
+		if (null == fader)
 		{
 			Debug.Log("****************************** AddComponent<Fader>");
-			component = UIManager.Instance.gameObject.AddComponent<Fader>();
+			fader = UIManager.Instance.gameObject.AddComponent<Fader>();
 		}
 		pageBg = UIHelper.Instance.CreateComposition("h_background", new DALTETEC.UI.UIRect(0f, 0.1f, 1f, 0.75f));
 		logo = InterfaceController.Instance.CreateOverlay("Offgame", "h_logo_small", 0.688f, 0f);
@@ -1001,17 +1000,17 @@ public class OffgameStates
 	/// </summary>
 	public void OnLoadingPageExec(DALTETEC.UI.UIController self, float time)
 	{
-		int num = Mathf.RoundToInt(Application.GetStreamProgressForLevel(GameInterface.Instance.LevelId + 1) * 100f);
-		loadingText.Text = "{loading_text} " + num + "%";
+		int progress = Mathf.RoundToInt(Application.GetStreamProgressForLevel(GameInterface.Instance.LevelId + 1) * 100f);
+		loadingText.Text = "{loading_text} " + progress + "%";
 		// Missions 1 and 2 stay on this page for at least 5 s, so the help text can be read.
-		bool flag = false;
+		bool holdForHelp = false;
 		if (GameInterface.Instance.LevelId == 1 || GameInterface.Instance.LevelId == 2)
 		{
-			flag = time - loadingEnterTimer <= 5f;
+			holdForHelp = time - loadingEnterTimer <= 5f;
 		}
 		// A load is requested only when no load is in progress, so repeated frames do not start it
 		// twice.
-		if (!Application.isLoadingLevel && Application.CanStreamedLevelBeLoaded(GameInterface.Instance.LevelId + 1) && !flag)
+		if (!Application.isLoadingLevel && Application.CanStreamedLevelBeLoaded(GameInterface.Instance.LevelId + 1) && !holdForHelp)
 		{
 			Application.LoadLevelAsync(GameInterface.Instance.LevelId * 2);
 		}

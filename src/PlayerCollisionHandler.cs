@@ -40,24 +40,24 @@ public class PlayerCollisionHandler : MonoBehaviour
 
         // Hit effects need an impact above this threshold. Traffic and police cars use much lower
         // thresholds, so light bumps with them still trigger effects.
-        float sound = 300.0f;
+        float hitThreshold = 300.0f;
 
         if (collision.transform != null && collision.transform.gameObject.GetComponent <TrafficCar>() != null)
         {
-            sound = 8.0f;
+            hitThreshold = 8.0f;
         }
         else
             if (collision.transform != null && collision.transform.gameObject.GetComponent<PoliceAI>() != null)
             {
-                sound = 4.0f;
+                hitThreshold = 4.0f;
             }
             else
                 if (collision.collider.name.StartsWith("Wall"))
                 {
-                    sound = 35.0f;
+                    hitThreshold = 35.0f;
                 }
 
-        if (System.Math.Abs(relVelocity) > sound)
+        if (System.Math.Abs(relVelocity) > hitThreshold)
         {
             transform.parent.gameObject.BroadcastMessage("Hit", collision.contacts[0].point, SendMessageOptions.DontRequireReceiver);
         }
@@ -84,9 +84,9 @@ public class PlayerCollisionHandler : MonoBehaviour
         // Camera shake reaches three times the damage radius, well beyond the damage area.
         if (distance <= info.damageRadius * 3.0) // apply noise
         {
-            FollowVehicleClassic cmp = Camera.mainCamera.GetComponent<FollowVehicleClassic>();
+            FollowVehicleClassic camScript = Camera.mainCamera.GetComponent<FollowVehicleClassic>();
 
-            if (cmp != null)
+            if (camScript != null)
             {
                 float shake = 3.0f * info.damage * (1.0f - (distance / (info.damageRadius * 3.0f)));
 
@@ -96,7 +96,7 @@ public class PlayerCollisionHandler : MonoBehaviour
 
                 float speed = shake * 0.75f;
 
-                cmp.StartNoise(TimeManager.Instance.MasterSource.TotalTime, max, speed, true);
+                camScript.StartNoise(TimeManager.Instance.MasterSource.TotalTime, max, speed, true);
             }
         }
     }

@@ -26,18 +26,18 @@ public class PlayerTurboFx : MonoBehaviour
 
     private void Hit(Vector3 hitPos)
     {
-        int front = 0;
+        int debrisIndex = 0;
         Vector3 localHit = transform.InverseTransformPoint(hitPos);
 
         // A hit from behind picks debris 3, but a clear sideways hit overrides it with 1 for the
         // right or 2 for the left. This means debries needs at least four entries.
-        if (localHit.z < -0.5f) front = 3;
+        if (localHit.z < -0.5f) debrisIndex = 3;
 
-        if (localHit.x > 0.5f) front = 1;
+        if (localHit.x > 0.5f) debrisIndex = 1;
         else
-            if (localHit.x < -0.5f) front = 2;
+            if (localHit.x < -0.5f) debrisIndex = 2;
 
-        debries[front].Play();
+        debries[debrisIndex].Play();
     }
 
     private void Awake()
@@ -76,13 +76,13 @@ public class PlayerTurboFx : MonoBehaviour
         {
             // The colour blends from white to fxColor over the first half second, then back to
             // white by one second.
-            Color fxColor2 = (fxTime <= 0.5f) ? Color.Lerp(Color.white, fxColor, fxTime * 2.0f) : Color.Lerp(fxColor, Color.white, (fxTime - 0.5f) * 2.0f);
+            Color flashColor = (fxTime <= 0.5f) ? Color.Lerp(Color.white, fxColor, fxTime * 2.0f) : Color.Lerp(fxColor, Color.white, (fxTime - 0.5f) * 2.0f);
 
             // renderer.material gives this renderer its own copy of the material, so the flash
             // does not tint other users of the shared material.
-            renderer.material.SetColor("_Color", fxColor2);
-            renderer.material.SetColor("_SpecColor", fxColor2);
-            renderer.material.SetColor("_ReflectColor", fxColor2);
+            renderer.material.SetColor("_Color", flashColor);
+            renderer.material.SetColor("_SpecColor", flashColor);
+            renderer.material.SetColor("_ReflectColor", flashColor);
         }
     }
 }

@@ -268,10 +268,10 @@ public class PoliceAI : MonoBehaviour
 	
 	private void OnCollisionEnter(Collision collision)
 	{
-		Vector3 playerVel = (Vector3) vehiclePhysics.Velocity;
+		Vector3 ownVel = (Vector3) vehiclePhysics.Velocity;
 		// Relative velocity projected on this car's own direction of travel; positive means the
 		// impact comes from the front or pushes against its motion.
-		float   dot = Vector3.Dot(collision.relativeVelocity, playerVel.normalized);
+		float   dot = Vector3.Dot(collision.relativeVelocity, ownVel.normalized);
 		
 		if(dot > 0.0f)
 		{	

@@ -256,9 +256,9 @@ public class PoliceManager : MonoBehaviour {
 		if (activate) {	
 			
 			// At most one spawn every spawnDeltaTime seconds, 0.75 by default.
-			float deltaTime = lastSpawnTime + spawnDeltaTime;
+			float nextSpawnTime = lastSpawnTime + spawnDeltaTime;
 			
-			if (curTime >= deltaTime) {
+			if (curTime >= nextSpawnTime) {
 				
 				lastSpawnTime = curTime;
 				

@@ -10,8 +10,8 @@ public class RampTrigger : MonoBehaviour {
 	/// </summary>
 	private void OnTriggerEnter(Collider collision) {
 		
-		bool car = collision.gameObject.name.StartsWith("truck");
-		if (car) {
+		bool isTruck = collision.gameObject.name.StartsWith("truck");
+		if (isTruck) {
 			collision.gameObject.SendMessage("HitRamp", SendMessageOptions.DontRequireReceiver);
 		}
 		

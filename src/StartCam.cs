@@ -32,7 +32,7 @@ public class StartCam : MonoBehaviour {
 				
 		VehicleTrackData trackData = target.gameObject.GetComponent<VehicleTrackData>();
 		
-		DALTETECVector3 tmp;
+		DALTETECVector3 position;
 		DALTETECVector3 forward;
 		
 		// Track evaluation direction per level; only level 2 uses +1.
@@ -45,9 +45,9 @@ public class StartCam : MonoBehaviour {
 			case 5: sgn = -1.0f; break;
 		}
 		
-		RacingManager.Instance.track.EvaluateAt(trackData.TrackBranch, trackData.TrackPosition + 65, sgn, trackData.branchesMask, out tmp, out forward);
+		RacingManager.Instance.track.EvaluateAt(trackData.TrackBranch, trackData.TrackPosition + 65, sgn, trackData.branchesMask, out position, out forward);
 		
-		startPos = tmp + DALTETECVector3.up*1.0f;
+		startPos = position + DALTETECVector3.up*1.0f;
 		deltaPos = forward;
 		
 		gameObject.transform.position = startPos;

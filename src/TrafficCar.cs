@@ -131,18 +131,18 @@ public class TrafficCar : MonoBehaviour {
 	
 	private void OnCollisionEnter(Collision collision){
 		
-		bool isCopOrPlayer = collision.gameObject.GetComponent<PoliceAI>() != null;
+		bool isCop = collision.gameObject.GetComponent<PoliceAI>() != null;
 		bool isPlayer = collision.gameObject.GetComponent<VehiclePhysics>() != null;
 		
 		DALTETECVector3 contactNormal = (DALTETECVector3)collision.contacts[0].normal;
 		// Dot near -1 means the contact normal points straight back against this car's forward
 		// axis, i.e. a hit on the nose.
-		float angle = DALTETECVector3.Dot(contactNormal, (DALTETECVector3)transform.forward);
-		if (angle < -0.98f){
+		float dot = DALTETECVector3.Dot(contactNormal, (DALTETECVector3)transform.forward);
+		if (dot < -0.98f){
 			stopEndTime = TimeManager.Instance.MasterSource.TotalTime + 2f;
 		}
 		
-		if (!isCopOrPlayer && !isPlayer){
+		if (!isCop && !isPlayer){
 			return;
 		}
 		
@@ -167,7 +167,7 @@ public class TrafficCar : MonoBehaviour {
 		if ( null != coneRef ){
 			// The cone hurts cops always, and the player only while AI drives the player is off
 			// and has been off for more than 0.5 s.
-			if ( ( isPlayer && !_aiEnabled && TimeManager.Instance.MasterSource.TotalTime - Gameplay.Instance._notAiEnabledTimer > 0.5f) || isCopOrPlayer ){
+			if ( ( isPlayer && !_aiEnabled && TimeManager.Instance.MasterSource.TotalTime - Gameplay.Instance._notAiEnabledTimer > 0.5f) || isCop ){
 				if (coneRef.gameObject.active){
 					float otherSpeed = 0f;
 					if (isPlayer){
@@ -529,7 +529,7 @@ public class TrafficCar : MonoBehaviour {
 		RaycastHit hit;
 		bool isFounded = false;
 		int j = 0;
-		DALTETECVector3 normal;
+		DALTETECVector3 cross;
 		DALTETECQuaternion quat;
 		// Try up to five spots, each 4 m further along the travel direction, until one has ground
 		// and no traffic car of the same lane overlapping; after the fifth try the last spot is
@@ -538,9 +538,9 @@ public class TrafficCar : MonoBehaviour {
 			if ( Physics.Raycast((Vector3)(pos+DALTETECVector3.up*1000f), (Vector3)DALTETECVector3.down, out hit, 1500, ~((1 << LayerMask.NameToLayer("Ignore Raycast"))|(1 << LayerMask.NameToLayer("BranchWalls"))))) {
 				pos.y = hit.point.y;
 				
-				normal = DALTETECVector3.Cross(DALTETECVector3.up, (DALTETECVector3)hit.normal );
-				if ( DALTETECVector3.Dot(normal,normal) > DALTETECMath.SqrEpsilon ) {
-					quat = DALTETECQuaternion.AngleAxis(DALTETECVector3.Angle(DALTETECVector3.up,(DALTETECVector3)hit.normal), normal);
+				cross = DALTETECVector3.Cross(DALTETECVector3.up, (DALTETECVector3)hit.normal );
+				if ( DALTETECVector3.Dot(cross,cross) > DALTETECMath.SqrEpsilon ) {
+					quat = DALTETECQuaternion.AngleAxis(DALTETECVector3.Angle(DALTETECVector3.up,(DALTETECVector3)hit.normal), cross);
 					dir = quat*dir;
 				}
 				

@@ -57,9 +57,9 @@ public class TrapBehaviour : MonoBehaviour
         {
             Debug.Log("******** Activate TRAP ");
             // Disables the static rb_box colliders so vehicles are no longer blocked by them.
-            foreach (BoxCollider go in rbStaticList)
+            foreach (BoxCollider box in rbStaticList)
             {
-                go.enabled = false;
+                box.enabled = false;
             }
             //-----------------------
             {

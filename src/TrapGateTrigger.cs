@@ -14,9 +14,9 @@ public class TrapGateTrigger: MonoBehaviour
             return;
         }
         //------------------------------------------------
-        bool condition = other.gameObject.GetComponent<VehiclePhysicsSimple>() != null ||
+        bool isAiCar = other.gameObject.GetComponent<VehiclePhysicsSimple>() != null ||
             other.gameObject.GetComponent<TrafficCar>() != null;
-        if (!condition)
+        if (!isAiCar)
             return;
         //------------------------------------------------
         other.SendMessage("ChangeRoadLineEnabled", false);
@@ -30,9 +30,9 @@ public class TrapGateTrigger: MonoBehaviour
             return;
         }
         //------------------------------------------------
-        bool condition = other.gameObject.GetComponent<VehiclePhysicsSimple>() != null ||
+        bool isAiCar = other.gameObject.GetComponent<VehiclePhysicsSimple>() != null ||
             other.gameObject.GetComponent<TrafficCar>() != null;
-        if (!condition)
+        if (!isAiCar)
             return;
         //------------------------------------------------
         other.SendMessage("ChangeRoadLineEnabled", true);
