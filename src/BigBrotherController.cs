@@ -103,7 +103,7 @@ public class BigBrotherController : MonoBehaviour {
 			collision.transform.gameObject.GetComponent<Health>().ApplyDamage(1000.0f, Vector3.up);
 			collision.transform.gameObject.GetComponent<Rigidbody>().AddForce(transform.forward * 5.0f + transform.up * 5.0f, ForceMode.VelocityChange);
 		} else if (collision.collider.name.StartsWith("police")) {
-			Vector3 delta = default(Vector3);
+			Vector3 delta = Vector3.zero;
 			delta.x = UnityEngine.Random.Range(-0.9f, 0.9f); delta.z = UnityEngine.Random.Range(-0.9f, 0.9f); 
 			collision.collider.rigidbody.AddForceAtPosition(Vector3.up * 20000.0f, collision.collider.transform.position + delta, ForceMode.Impulse);
 			if (burnedMat != null) {
